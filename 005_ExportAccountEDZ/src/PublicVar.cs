@@ -1,10 +1,6 @@
 using System;
-using System.Windows.Forms;
-using CefSharp;
-using CefSharp.WinForms;
 using System.Web;
 using Newtonsoft.Json;
-using CefSharp.Internals;
 
 namespace ExportAccountEDZ
 {

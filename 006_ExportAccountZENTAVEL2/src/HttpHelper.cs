@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 
 using System.Web;
-using System.Web.Security;
 
 namespace ExportAccountZENTAVEL2
 {

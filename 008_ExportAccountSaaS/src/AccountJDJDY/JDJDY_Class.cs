@@ -11,7 +11,6 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Newtonsoft.Json.Bson;
 using NPOI.HSSF.UserModel;
-using DataDll.IO;
 using System.Security.Cryptography;
 using ComonBase;
 

@@ -64,7 +64,7 @@ namespace DataDll.DataPack
         /// objects, so rows missing a key get "". An empty array still creates the table or clears
         /// its rows, using nullConNames as the columns.
         /// </summary>
-        public bool JArrayToDBTable(string tableName, JArray dataArr, out string error, List<string> nullConNames = null)
+        public bool JArrayToDBTable(string tableName, JArray dataArr, ref string error, List<string> nullConNames = null)
         {
             bool reval = false;
             error = "";
