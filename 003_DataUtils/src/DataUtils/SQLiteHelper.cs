@@ -7,18 +7,14 @@ namespace DataUtils
 {
     /// <summary>
     /// Same error-reporting pattern as SqlServerHelper, on a local SQLite file. The password is
-    /// kept but not applied: the SQLite build in use has no encryption codec.
+    /// not applied: the SQLite build in use has no encryption codec.
     /// </summary>
     public class SQLiteHelper
     {
-        public string DBPath { get; set; }
-        public string Password { get; set; }
         private string ConnectionString = "";
 
         public SQLiteHelper(string dbPath, string password)
         {
-            DBPath = dbPath;
-            Password = password;
             ConnectionString = "Data Source=" + dbPath + ";Pooling=False;";
         }
 

@@ -257,7 +257,7 @@ namespace DataDll.DataPack
                     paras = new MySql.Data.MySqlClient.MySqlParameter[paraValue.Count()];
                     for (int i = 0; i < paraValue.Count(); i++)
                     {
-                        paras[i] = new MySql.Data.MySqlClient.MySqlParameter("@key" + i, DbType.String) { Value = paraValue[i] };
+                        paras[i] = new MySql.Data.MySqlClient.MySqlParameter("@key" + i, MySql.Data.MySqlClient.MySqlDbType.VarChar) { Value = paraValue[i] };
                     }
                 }
                 return mshelper.ExecuteQuery(CommandType.Text, sql, out outMsg, paras);
@@ -285,7 +285,7 @@ namespace DataDll.DataPack
                     paras = new Oracle.ManagedDataAccess.Client.OracleParameter[paraValue.Count()];
                     for (int i = 0; i < paraValue.Count(); i++)
                     {
-                        paras[i] = new Oracle.ManagedDataAccess.Client.OracleParameter("@key" + i, DbType.String) { Value = paraValue[i] };
+                        paras[i] = new Oracle.ManagedDataAccess.Client.OracleParameter("@key" + i, Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2) { Value = paraValue[i] };
                     }
                 }
                 return mshelper.ExecuteQuery(CommandType.Text, sql, out outMsg, paras);
