@@ -31,7 +31,7 @@ namespace ExportAccountEDZ
         /// </summary>
         public string appDefaultOrgId { get; set; }
         public string appIdMark { get; set; }
-        public List<YDZCompanyOrgListItem> orgList { get; set; }
+        public List<orgInfo> orgList { get; set; }
         public string appId { get; set; }
         public string appName { get; set; }
     }

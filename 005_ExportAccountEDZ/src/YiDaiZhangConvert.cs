@@ -361,7 +361,7 @@ namespace ExportAccountEDZ
                     model.fcurCreditEndBalance.Add(month, "0");
                     model.fcurCreditAmount.Add(month, "0");
                     model.quantityDebitOpeningBalance.Add(month, isD ? a["endingQty"].ToString() : "0");
-                    model.quantityDebitYearTotalAmount.Add(month, a["??"].ToString());
+                    model.quantityDebitYearTotalAmount.Add(month, a["postedDrQty"].ToString());
                     model.creditOpeningBalance.Add(month, "0");
                     model.creditYearTotalAmount.Add(month, "0");
                     model.quantityCreditYearTotalAmount.Add(month, "0");

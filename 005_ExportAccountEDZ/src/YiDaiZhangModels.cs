@@ -60,7 +60,7 @@ namespace ExportAccountEDZ
     /// <summary>
     /// One organisation entry of orgListInfo.orgList.
     /// </summary>
-    class orgInfo
+    public class orgInfo
     {
         public string orgId { get; set; }
         /// <summary>
