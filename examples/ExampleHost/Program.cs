@@ -20,6 +20,9 @@ namespace ExampleHost
             switch (name)
             {
                 case "AccountBRAMEREX": return new ExportAccountBRAMEREX.AccountBRAMEREX();
+                case "ExportAccountYQDZ": ExportAccountYQDZ.ExportAccountYQDZHttp.BaseUrl = server + "/yqdz"; return new ExportAccountYQDZ.ExportAccountYQDZ();
+                case "ZWY_V6_0_Class": ExportAccountSaaS.AccountZWY_V6_0.ZWY_V6_0_Http.BaseUrl = server + "/zwy"; return new ExportAccountSaaS.AccountZWY_V6_0.ZWY_V6_0_Class();
+                case "JDJDY_Class": ExportAccountSaaS.AccountJDJDY.JDJDY_Http.BaseUrl = server + "/jdjdy"; return new ExportAccountSaaS.AccountJDJDY.JDJDY_Class();
                 default: throw new ArgumentException("unknown plug-in " + name);
             }
         }
@@ -46,10 +49,10 @@ namespace ExampleHost
             if (!Step("Login", plugin.Login(out errMsg, args[1], args[2], captcha), errMsg, null)) return 1;
             Dictionary<string, string> companies;
             if (!Step("GetCompanyList", plugin.GetCompanyList(out errMsg, out companies), errMsg, companies)) return 1;
-            string company = args.Length > 3 && args[3] != "" ? args[3] : First(companies);
+            string company = args.Length > 3 && args[3] != "" ? args[3] : First(companies, "GetCompanyList");
             Dictionary<string, string> accounts;
             if (!Step("GetCompanyAccountList", plugin.GetCompanyAccountList(out errMsg, out accounts, company), errMsg, accounts)) return 1;
-            string account = args.Length > 4 && args[4] != "" ? args[4] : First(accounts);
+            string account = args.Length > 4 && args[4] != "" ? args[4] : First(accounts, "GetCompanyAccountList");
             Console.WriteLine("company " + company + ", account " + account);
             List<AccountSet> accountSet;
             if (!Step("GetAccountSet", plugin.GetAccountSet(out errMsg, out accountSet, company, account), errMsg, accountSet)) return 1;
@@ -68,10 +71,16 @@ namespace ExampleHost
             return 0;
         }
 
-        static string First(Dictionary<string, string> d)
+        /// <summary>
+        /// The first key returned, or, for plug-ins that return their list in their store only, the
+        /// first column of the table's first row.
+        /// </summary>
+        static string First(Dictionary<string, string> d, string table)
         {
             foreach (string key in d.Keys) return key;
-            return "";
+            string msg;
+            DataTable rows = SaasSaveDB.sqliteHelper == null ? null : SaasSaveDB.sqliteHelper.ExecuteQuery(CommandType.Text, "select * from \"" + table + "\" limit 1", out msg);
+            return rows != null && rows.Rows.Count > 0 ? rows.Rows[0][0].ToString() : "";
         }
 
         /// <summary>
