@@ -1,12 +1,15 @@
 #!/usr/bin/env bash
 # Builds the solution and runs every test project, then prints "N passed, N failed".
-# On a fresh Debian machine (run as root) it first installs Mono, Xvfb and MariaDB where missing
-# and starts MariaDB with the tests' database.
+# On a fresh Debian machine (run as root) it first installs Mono, Xvfb (with xdotool and
+# ImageMagick, which the upgrader's tests use to answer and look at its windows) and MariaDB where
+# missing, and starts MariaDB with the tests' database.
 set -u
 cd "$(dirname "$0")"
 need=""
 command -v mono >/dev/null || need="$need mono-complete"
 command -v xvfb-run >/dev/null || need="$need xvfb xauth"
+command -v xdotool >/dev/null || need="$need xdotool"
+command -v import >/dev/null || need="$need imagemagick"
 command -v mysqld >/dev/null || need="$need mariadb-server"
 if [ -n "$need" ]; then
   apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q $need || exit 1
