@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using DataDll.DataPack;
 using ExportAccountSaaS.AccountJDJDY;
 using Newtonsoft.Json.Linq;
@@ -15,19 +14,8 @@ using Xunit;
 // JDJDY_Http, JDJDY_Class and SaasSaveDB keep static state, so the tests of this class run one by one.
 public class JdjdyTests
 {
-    static readonly Stub stub = Start();
+    static readonly Stub stub = StubStart.OnFreePort();
     static readonly JObject book = stub.Data("book.json");
-
-    static Stub Start()
-    {
-        string d = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(d, "stubs", "book.json"))) d = Path.GetDirectoryName(d);
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return Stub.Start(port, Path.Combine(d, "stubs"));
-    }
 
     public JdjdyTests()
     {

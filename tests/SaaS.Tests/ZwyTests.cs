@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using DataDll;
 using DataUtils;
 using ExportAccountBase;
@@ -16,19 +15,8 @@ using Xunit;
 // One class: SaasSaveDB and ZWY_V6_0_Http keep static state, so these run one at a time.
 public class ZwyTests
 {
-    static readonly Stub stub = Start();
+    static readonly Stub stub = StubStart.OnFreePort();
     static readonly JObject book = stub.Data("book.json");
-
-    static Stub Start()
-    {
-        string d = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(d, "stubs", "book.json"))) d = Path.GetDirectoryName(d);
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return Stub.Start(port, Path.Combine(d, "stubs"));
-    }
 
     public ZwyTests()
     {

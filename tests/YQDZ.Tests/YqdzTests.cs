@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using ExportAccountBase;
 using ExportAccountYQDZ;
 using Newtonsoft.Json.Linq;
@@ -14,19 +13,8 @@ using Plugin = ExportAccountYQDZ.ExportAccountYQDZ;
 // One class: the plug-in keeps its session and lists in static fields, so these run one at a time.
 public class YqdzTests
 {
-    static readonly Stub stub = Start();
+    static readonly Stub stub = StubStart.OnFreePort();
     static readonly JObject book = stub.Data("book.json");
-
-    static Stub Start()
-    {
-        string d = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(d, "stubs", "book.json"))) d = Path.GetDirectoryName(d);
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return Stub.Start(port, Path.Combine(d, "stubs"));
-    }
 
     public YqdzTests()
     {
