@@ -40,6 +40,7 @@ namespace Converters.Tests
             long unixNow = (long)(DateTime.Now - new DateTime(1970, 1, 1)).TotalMilliseconds;
             Assert.InRange(Timestamp.GetTimestamp(false) - unixNow, 0, 5000);
             Assert.InRange(unixNow - 8 * 3600000L - Timestamp.GetTimestamp(), -5000, 0);
+            Assert.InRange(PublicVar.currentTimeMillis() - (unixNow - 8 * 3600000L), 0, 5000);
             Assert.InRange((DateTime.Now - Timestamp.GetDateTimeByTimestamp(Timestamp.GetTimestamp())).TotalSeconds, -1, 5);
         }
     }
