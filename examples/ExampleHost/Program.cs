@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using DataDll.DataPack;
+using DataUtils;
 using ExportAccountBase;
 using Newtonsoft.Json;
 
@@ -15,6 +16,9 @@ namespace ExampleHost
 {
     static class Program
     {
+        /// <summary>The plug-in's local store; none for the plug-ins that keep no store.</summary>
+        static SQLiteHelper store;
+
         static AccountInterface Create(string name, string server)
         {
             switch (name)
@@ -35,6 +39,7 @@ namespace ExampleHost
                 return 2;
             }
             AccountInterface plugin = Create(args[0], args.Length > 5 ? args[5] : "http://127.0.0.1:5080");
+            if (args[0] != "ExportAccountYQDZ") store = new SaasSaveDB(args[0]).sqliteHelper;
             string errMsg;
             string captcha = "";
             if (plugin.IsNeedCaptcha)
@@ -79,7 +84,7 @@ namespace ExampleHost
         {
             foreach (string key in d.Keys) return key;
             string msg;
-            DataTable rows = SaasSaveDB.sqliteHelper == null ? null : SaasSaveDB.sqliteHelper.ExecuteQuery(CommandType.Text, "select * from \"" + table + "\" limit 1", out msg);
+            DataTable rows = store == null ? null : store.ExecuteQuery(CommandType.Text, "select * from \"" + table + "\" limit 1", out msg);
             return rows != null && rows.Rows.Count > 0 ? rows.Rows[0][0].ToString() : "";
         }
 
@@ -94,13 +99,13 @@ namespace ExampleHost
             {
                 Console.WriteLine(JsonConvert.SerializeObject(returned));
             }
-            if (SaasSaveDB.sqliteHelper != null)
+            if (store != null)
             {
                 string msg;
-                DataTable tables = SaasSaveDB.sqliteHelper.ExecuteQuery(CommandType.Text, "select name from sqlite_master where type='table' order by name", out msg);
+                DataTable tables = store.ExecuteQuery(CommandType.Text, "select name from sqlite_master where type='table' order by name", out msg);
                 foreach (DataRow t in tables == null ? new DataRow[0] : tables.Select())
                 {
-                    DataTable rows = SaasSaveDB.sqliteHelper.ExecuteQuery(CommandType.Text, "select * from \"" + t["name"] + "\"", out msg);
+                    DataTable rows = store.ExecuteQuery(CommandType.Text, "select * from \"" + t["name"] + "\"", out msg);
                     Console.WriteLine("  table " + t["name"] + ": " + JsonConvert.SerializeObject(rows));
                 }
             }

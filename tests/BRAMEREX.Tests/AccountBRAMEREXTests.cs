@@ -12,14 +12,14 @@ namespace BRAMEREX.Tests
     // TestData holds the sample export (tab-separated GB2312 text, CRLF, no header row; KMYE quoted):
     // sample_book_2023_1.zip has the .TXT files of 2023 (start month 03), sample_years.zip holds
     // book_2022.zip (start month 01) and book_2023.zip.
-    // The plug-in keeps the upload in static fields and SaasSaveDB.sqliteHelper is static, so every
+    // The plug-in keeps the upload in static fields and every import writes the same store, so every
     // test that goes through the plug-in sits in this one class and they run one after another.
     public class AccountBRAMEREXTests
     {
         // Login splits the whole path on "_", so the sample is named relative to the working folder.
         static string Sample(string name) => Path.GetRelativePath(Directory.GetCurrentDirectory(), Path.Combine(AppContext.BaseDirectory, "TestData", name));
 
-        static DataRow[] Rows(string table) => SaasSaveDB.sqliteHelper.ExecuteQuery(CommandType.Text, "select * from " + table + " order by a0", out string msg).Select();
+        static DataRow[] Rows(string table) => new SaasSaveDB("AccountBRAMEREX").sqliteHelper.ExecuteQuery(CommandType.Text, "select * from " + table + " order by a0", out string msg).Select();
 
         static string[] Rows(string table, params string[] cols) => Rows(table).Select(r => string.Join("|", cols.Select(c => r[c]))).ToArray();
 

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 using StubServer;
 using Xunit;
 
-// JDJDY_Http, JDJDY_Class and SaasSaveDB keep static state, so the tests of this class run one by one.
+// JDJDY_Http and JDJDY_Class keep static state, so the tests of this class run one by one.
 public class JdjdyTests
 {
     static readonly Stub stub = StubStart.OnFreePort();
@@ -25,7 +25,7 @@ public class JdjdyTests
     static List<DataRow> Table(string name)
     {
         string msg;
-        return SaasSaveDB.sqliteHelper.ExecuteQuery(CommandType.Text, "select * from " + name, out msg).Rows.Cast<DataRow>().ToList();
+        return new SaasSaveDB("JDJDY_Class").sqliteHelper.ExecuteQuery(CommandType.Text, "select * from " + name, out msg).Rows.Cast<DataRow>().ToList();
     }
 
     static string Set(IEnumerable<string> values)

@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 using StubServer;
 using Xunit;
 
-// One class: SaasSaveDB and ZWY_V6_0_Http keep static state, so these run one at a time.
+// One class: ZWY_V6_0_Http keeps static state, so these run one at a time.
 public class ZwyTests
 {
     static readonly Stub stub = StubStart.OnFreePort();

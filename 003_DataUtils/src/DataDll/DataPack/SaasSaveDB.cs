@@ -15,9 +15,9 @@ namespace DataDll.DataPack
     public class SaasSaveDB
     {
         /// <summary>
-        /// Static, so each new instance replaces the helper every instance uses.
+        /// The store this instance opened; each instance keeps its own.
         /// </summary>
-        public static SQLiteHelper sqliteHelper;
+        public SQLiteHelper sqliteHelper;
         /// <summary>
         /// Opens Data\&lt;name&gt;.dll, first seeding it from the bundled template if it does not
         /// exist yet.
