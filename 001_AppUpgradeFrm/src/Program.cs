@@ -136,12 +136,12 @@ namespace AppUpgradeFrm
                             //地授、商户授权先判断地授是否下发，没下发则判断商户号是否下发
                             if (outMsg.verinfo[i].dskey == "1" || outMsg.verinfo[i].shkey == "1")
                             {
-                                if (Array.IndexOf(outMsg.verinfo[i].dsvalue.Split(','), PublicVar.areaNumber).ToString() != "-1")
+                                if (outMsg.verinfo[i].dskey == "1" && Array.IndexOf(outMsg.verinfo[i].dsvalue.Split(','), PublicVar.areaNumber).ToString() != "-1")
                                 {
                                     b = true;
                                     break;
                                 }
-                                else if (Array.IndexOf(outMsg.verinfo[i].shvalue.Split(','), PublicVar.taxNumber).ToString() != "-1")
+                                else if (outMsg.verinfo[i].shkey == "1" && Array.IndexOf(outMsg.verinfo[i].shvalue.Split(','), PublicVar.taxNumber).ToString() != "-1")
                                 {
                                     b = true;
                                     break;

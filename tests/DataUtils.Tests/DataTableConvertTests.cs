@@ -22,7 +22,7 @@ public class DataTableConvertTests
     public void Docs_MergesAssistantsByCGUID()
     {
         DataTable dt = Table("cGUID,titleCode,debitAmount", "g1,1001,10", "g2,1002,20");
-        DataTable gx = Table("cGUID,assistantType,assistantCode", "g1,A,a1", "g1,B,b1", "g2,C,c1");
+        DataTable gx = Table("cGUID,assistantType,assistantCode", "g1,A,a1", "g1,B,b1", "g2,C,c1", "g9,Z,z9"); // g9: no row, skipped
         Assert.True(DataTableConvert.DataTableConvertJson<Docs>(dt, out List<Docs> docs, out string msg, out List<string> files, gx), msg);
         Assert.Empty(files);
         Assert.False(dt.Columns.Contains("cGUID"));
@@ -53,7 +53,7 @@ public class DataTableConvertTests
     public void Title_MergesAssistantTypesByTitleCode()
     {
         DataTable dt = Table("code,name", "1001,Cash", "1122,AR");
-        DataTable gx = Table("titleCode,assistantType", "1122,A", "1122,B");
+        DataTable gx = Table("titleCode,assistantType", "1122,A", "1122,B", "9999,Z"); // 9999: no title, skipped
         Assert.True(DataTableConvert.DataTableConvertJson<Title>(dt, out List<Title> titles, out string msg, out _, gx), msg);
         Assert.Null(titles[0].assistantType);
         Assert.Equal("A,B", titles[1].assistantType);
@@ -76,7 +76,7 @@ public class DataTableConvertTests
     public void AssistantBalance_MergesAssistantsByCGUID()
     {
         DataTable dt = Table("cGUID,Month,titleCode,year,unit,fcurCode,debitOpeningBalance", "g1,12,1122,2024,,RMB,7");
-        DataTable gx = Table("cGUID,assistantType,assistantCode", "g1,A,a1", "g1,B,b1");
+        DataTable gx = Table("cGUID,assistantType,assistantCode", "g1,A,a1", "g1,B,b1", "g9,Z,z9");
         Assert.True(DataTableConvert.DataTableConvertJson<AssistantBalance>(dt, out List<AssistantBalance> list, out string msg, out _, gx), msg);
         AssistantBalance b = Assert.Single(list);
         Assert.Equal("A,B", b.assistantType);
@@ -90,8 +90,8 @@ public class DataTableConvertTests
         Assert.True(DataTableConvert.DataTableConvertJson<AssistantType>(Table("type,name", "01,Customer"), out List<AssistantType> types, out string msg, out _), msg);
         Assert.Equal("Customer", Assert.Single(types).name);
 
-        // a cGUID in dtgx with no row in dt fails the whole conversion
-        Assert.False(DataTableConvert.DataTableConvertJson<Docs>(Table("cGUID", "g1"), out List<Docs> docs, out msg, out _, Table("cGUID,assistantType,assistantCode", "g9,A,a")));
+        // auxiliary rows for a table without cGUID fail the whole conversion
+        Assert.False(DataTableConvert.DataTableConvertJson<Docs>(Table("billNo", "1"), out List<Docs> docs, out msg, out _, Table("cGUID,assistantType,assistantCode", "g9,A,a")));
         Assert.Equal("ExportAccountBase.Docs转换失败", msg);
         Assert.Empty(docs);
     }

@@ -7,7 +7,6 @@ using DataUtils;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// SaasSaveDB keeps its helper in a static field, so these tests run one after another.
 public class SaasSaveDBTests
 {
     static string DbFile(string name) => DataPublic.AppPath + "Data\\" + name + ".dll";
@@ -20,15 +19,16 @@ public class SaasSaveDBTests
     {
         string name = "t_" + System.Guid.NewGuid().ToString("N");
         var db = new SaasSaveDB(name);
+        new SaasSaveDB(name + "b"); // a second store leaves the first instance's alone
         string err = "x";
 
-        // union of keys, a missing key stored as "", a quote survives
-        Assert.True(db.JArrayToDBTable("GetTitle", JArray.Parse("[{a:'1',b:\"it's\"},{a:'2',c:'3'}]"), ref err), err);
+        // union of keys, a missing key stored as "", a quote survives, identical rows all stored
+        Assert.True(db.JArrayToDBTable("GetTitle", JArray.Parse("[{a:'1',b:\"it's\"},{a:'2',c:'3'},{a:'2',c:'3'}]"), ref err), err);
         Assert.Equal("", err);
         Assert.True(File.Exists(DbFile(name)));
         DataTable dt = Rows(name, "GetTitle");
         Assert.Equal(new[] { "a", "b", "c" }, new[] { dt.Columns[0].ColumnName, dt.Columns[1].ColumnName, dt.Columns[2].ColumnName });
-        Assert.Equal(2, dt.Rows.Count);
+        Assert.Equal(3, dt.Rows.Count);
         Assert.Equal("it's", dt.Rows[0]["b"]);
         Assert.Equal("", dt.Rows[1]["b"]);
         Assert.Equal("3", dt.Rows[1]["c"]);
@@ -46,7 +46,12 @@ public class SaasSaveDBTests
         dt = Rows(name, "GetDocs");
         Assert.Equal(2, dt.Columns.Count);
         Assert.Empty(dt.Rows);
+
+        // the first-object overload keeps identical rows too
+        Assert.True(db.sqliteHelper.ExecuteBatch(SaasSaveDB.JArryGetInsertSQL("GetDocs", JArray.Parse("[{a:'9'},{a:'9'}]"))));
+        Assert.Equal(2, Rows(name, "GetDocs").Rows.Count);
         File.Delete(DbFile(name));
+        File.Delete(DbFile(name + "b"));
     }
 
     [Fact]

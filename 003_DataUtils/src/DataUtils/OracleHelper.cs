@@ -174,7 +174,7 @@ namespace DataUtils
                 {
                     conn.Open();
                     tx = conn.BeginTransaction();
-                    OracleCommand cmd = new OracleCommand();
+                    using OracleCommand cmd = new OracleCommand();
                     cmd.Connection = conn;
                     cmd.CommandType = CommandType.Text;
                     cmd.Transaction = tx;
@@ -207,6 +207,7 @@ namespace DataUtils
         {
             string errMsg;
             object obj = ExecuteScalar(CommandType.Text, "SELECT SYSDATE FROM dual", out errMsg);
+            if (obj == null) throw new Exception(errMsg);
             return Convert.ToDateTime(obj);
         }
 

@@ -114,8 +114,8 @@ namespace DataUtils
         }
 
         /// <summary>
-        /// Calls the named stored procedure with string values keyed by parameter name. Every
-        /// failure is swallowed and returns 0, so 0 cannot be told apart from "no rows affected".
+        /// Calls the named stored procedure with string values keyed by parameter name. A failure
+        /// is thrown to the caller, as in ExecuteNonQuery.
         /// </summary>
         public static int ExecuteProcess2(string _processName,Dictionary<string,string> paramlist)
         {
@@ -145,6 +145,7 @@ namespace DataUtils
                 }
                 catch
                 {
+                    throw;
                 }
                 return result;
             }

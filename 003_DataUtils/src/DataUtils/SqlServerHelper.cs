@@ -181,6 +181,7 @@ namespace DataUtils
         {
             string errMsg;
             object obj = ExecuteScalar(CommandType.Text, "select getdate()", out errMsg);
+            if (obj == null) throw new Exception(errMsg);
             return Convert.ToDateTime(obj);
         }
 

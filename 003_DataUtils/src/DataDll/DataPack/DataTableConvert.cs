@@ -54,9 +54,7 @@ namespace DataDll.DataPack
                             {
                                 dt.Columns.Add("assistantCode", typeof(string));
                             }
-                            // A cGUID in dtgx with no row in dt makes FirstOrDefault return null,
-                            // and the assignment throws into the catch, so the whole conversion
-                            // fails.
+                            // A cGUID in dtgx with no row in dt is skipped.
                             var groups = dtgx.AsEnumerable().GroupBy(x => x.Field<string>("cGUID"));
                             foreach (var group in groups)
                             {
@@ -68,6 +66,7 @@ namespace DataDll.DataPack
                                     codes = row["assistantCode"].ToString();
                                 }
                                 var rows = dt.AsEnumerable().FirstOrDefault(x => x.Field<string>("cGUID") == group.Key);
+                                if (rows == null) continue;
                                 rows["assistantType"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantType")).ToArray());
                                 rows["assistantCode"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantCode")).ToArray());
                             }
@@ -126,6 +125,7 @@ namespace DataDll.DataPack
                             foreach (var group in groups)
                             {
                                 var rows = dt.AsEnumerable().FirstOrDefault(x => x.Field<string>("code") == group.Key);
+                                if (rows == null) continue;
                                 string types = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantType")).ToArray());
                                 rows["assistantType"] = types;
                             }
@@ -154,6 +154,7 @@ namespace DataDll.DataPack
                             foreach (var group in groups)
                             {
                                 var rows = dt.AsEnumerable().FirstOrDefault(x => x.Field<string>("cGUID") == group.Key);
+                                if (rows == null) continue;
                                 rows["assistantType"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantType")).ToArray());
                                 rows["assistantCode"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantCode")).ToArray());
                             }

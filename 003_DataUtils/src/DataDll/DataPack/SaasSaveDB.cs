@@ -196,9 +196,9 @@ namespace DataDll.DataPack
                         }
                         CMlistm.Add(string.Join(",", CMlist));
                     }
-                    // Chained SELECTs let one INSERT carry many rows. UNION removes duplicates, so
-                    // identical rows in one batch are stored once.
-                    string Values = string.Join(" UNION SELECT ", CMlistm);
+                    // Chained SELECTs let one INSERT carry many rows. UNION ALL keeps identical
+                    // rows, so each is stored.
+                    string Values = string.Join(" UNION ALL SELECT ", CMlistm);
                     Outsql.Add($"INSERT INTO {tableName} ({cols}) SELECT {Values} ");
                 }
                 return Outsql;
@@ -243,7 +243,7 @@ namespace DataDll.DataPack
                         }
                         CMlistm.Add(string.Join(",", CMlist));
                     }
-                    string Values = string.Join(" UNION SELECT ", CMlistm);
+                    string Values = string.Join(" UNION ALL SELECT ", CMlistm);
                     Outsql.Add($"INSERT INTO {tableName} ({cols}) SELECT {Values} ");
                 }
                 return Outsql;
