@@ -13,12 +13,12 @@ namespace ExportAccountBRAMEREX
     {
         SaasSaveDB saasDB = new SaasSaveDB("AccountBRAMEREX");
         /// <summary>
-        /// These fields are static, so every instance shares the last upload; Login must run first
-        /// for each import, and it only resets initTxtList itself.
+        /// This instance's upload; Login must run first for each import, and it only resets
+        /// initTxtList itself.
         /// </summary>
-        private static Dictionary<string, string> zipDic = new Dictionary<string, string>();
-        private static List<TxtContentModel> initTxtList = new List<TxtContentModel>();
-        private static string initFileName = "";
+        private Dictionary<string, string> zipDic = new Dictionary<string, string>();
+        private List<TxtContentModel> initTxtList = new List<TxtContentModel>();
+        private string initFileName = "";
         private string initYear = "";
         private string initMonth = "";    
 
@@ -124,7 +124,7 @@ namespace ExportAccountBRAMEREX
                     //判定获取的初始文件名 是否包含有必须的几个文件
                     string[] mustList = { "BMXX", "CHXX", "DZZB", "JZPZ", "KJKM", "KMYE", "PERSON", "WLDW", "XMXX" };
                     // Compares the part before the first dot in upper case, so "Kmye.txt"
-                    // satisfies "KMYE", although later lookups match exact names.
+                    // satisfies "KMYE"; later lookups ignore case too.
                     string[] currentList = initTxtList.Select(c => c.fileName.Split('.')[0].ToUpper()).ToArray();
                     string[] missingList = mustList.Where(x => !currentList.Contains(x)).ToArray();
                     if (missingList.Length > 0)
@@ -204,11 +204,11 @@ namespace ExportAccountBRAMEREX
             output = ZipTxtImporter.GetJArray(initTxtList, "DZZB.TXT", out jArr, out errMsg);
             if (output)
             {
-                // Matches the file name case-sensitively; a missing KMYE.TXT entry makes
-                // FirstOrDefault return null here.
-                if (initTxtList.FirstOrDefault(x => x.fileName == "KMYE.TXT").rowsList.Count > 0)
+                // Matches the file name in any letter case, as Login does; a missing KMYE.TXT entry
+                // makes FirstOrDefault return null here.
+                if (initTxtList.FirstOrDefault(x => x.fileName.ToUpper() == "KMYE.TXT").rowsList.Count > 0)
                 {
-                    var month = initTxtList.FirstOrDefault(x => x.fileName == "KMYE.TXT").rowsList[0].Column[15];
+                    var month = initTxtList.FirstOrDefault(x => x.fileName.ToUpper() == "KMYE.TXT").rowsList[0].Column[15];
                     // The year must be read before a8 is overwritten below; initYear and initMonth
                     // feed the balance methods, so GetAccountSet must run before them.
                     initYear = jArr[0]["a8"].ToString(); //先获取再赋值
@@ -723,10 +723,18 @@ namespace ExportAccountBRAMEREX
                     else
                     {
                         output = ZipTxtImporter.ZipStream(zip.Value, out errMsg, out zipTxtList);
+                        if (!output)
+                        {
+                            return false;
+                        }
                     }
                     // Vouchers from every yearly archive are appended in dictionary order into one
-                    // array.
+                    // array; an archive without its voucher file stops the import.
                     output = ZipTxtImporter.GetJArray(zipTxtList, "JZPZ.TXT", out JArray jArrTemp, out errMsg);
+                    if (!output || errMsg == "文件名不存在")
+                    {
+                        return false;
+                    }
                     if (output)
                     {
                         foreach (var item in jArrTemp)
@@ -755,7 +763,7 @@ namespace ExportAccountBRAMEREX
                 return value;
             }
 
-            return value.Replace("'", "''").Replace("[", "[[]").Replace("]", "]]");
+            return value.Replace("'", "''").Replace("]", "]]").Replace("[", "[[]");
         }
     }
 }

@@ -12,8 +12,8 @@ namespace BRAMEREX.Tests
     // TestData holds the sample export (tab-separated GB2312 text, CRLF, no header row; KMYE quoted):
     // sample_book_2023_1.zip has the .TXT files of 2023 (start month 03), sample_years.zip holds
     // book_2022.zip (start month 01) and book_2023.zip.
-    // The plug-in keeps the upload in static fields and every import writes the same store, so every
-    // test that goes through the plug-in sits in this one class and they run one after another.
+    // Every import writes the same store, so every test that goes through the plug-in sits in this
+    // one class and they run one after another.
     public class AccountBRAMEREXTests
     {
         // Login splits the whole path on "_", so the sample is named relative to the working folder.
@@ -74,31 +74,47 @@ namespace BRAMEREX.Tests
             Assert.Equal(new[] { "2202|s" }, Rows("GetTitle", "a0", "a4").Where(t => t.StartsWith("2202")));
         }
 
-        [Theory]
-        [InlineData("", "", "请先上传数据")]
-        [InlineData("BMXX.TXT WLDW.TXT", "", "文件中缺少BMXX、WLDW")]
-        [InlineData("", "KMYE.TXT", "上传数据中2023期初数据和凭证数据为空")]
-        public void Harmless_mistakes_come_back_in_errMsg(string drop, string empty, string message)
+        // The sample without the dropped files, with an empty file in place of `empty` and `lower`
+        // named in lower case.
+        static string Variant(string sample, string drop, string empty, string lower = "")
         {
-            string path = "";
-            if (drop != "" || empty != "")
+            string path = Sample("broken_book_2023_1.zip");
+            using (var zin = new ZipFile(Sample(sample)))
+            using (var zout = new ZipOutputStream(File.Create(path)))
             {
-                // The sample without the dropped files, or with an empty file in their place.
-                path = Sample("broken_book_2023_1.zip");
-                using (var zin = new ZipFile(Sample("sample_book_2023_1.zip")))
-                using (var zout = new ZipOutputStream(File.Create(path)))
+                foreach (ZipEntry e in zin)
                 {
-                    foreach (ZipEntry e in zin)
-                    {
-                        if (drop.Contains(e.Name)) continue;
-                        zout.PutNextEntry(new ZipEntry(e.Name));
-                        if (e.Name != empty) zin.GetInputStream(e).CopyTo(zout);
-                    }
+                    if (drop.Contains(e.Name)) continue;
+                    zout.PutNextEntry(new ZipEntry(e.Name == lower ? e.Name.ToLower() : e.Name));
+                    if (e.Name != empty) zin.GetInputStream(e).CopyTo(zout);
                 }
             }
+            return path;
+        }
+
+        [Fact]
+        public void Each_instance_keeps_its_own_upload_whose_file_names_may_be_in_lower_case()
+        {
+            var a = new AccountBRAMEREX();
+            string e;
+            Assert.True(a.Login(out e, Variant("sample_book_2023_1.zip", "", "", "KMYE.TXT"), "x"), e);
+            Assert.True(new AccountBRAMEREX().Login(out e, Sample("sample_years.zip"), "x"), e);
+            Assert.True(a.GetCompanyAccountList(out e, out _, "") && a.GetAccountSet(out e, out _, "", ""), e);
+            Assert.Equal(new[] { "202303" }, Rows("GetAccountSet", "a8"));
+        }
+
+        [Theory]
+        [InlineData("", "", "", "请先上传数据")]
+        [InlineData("sample_book_2023_1.zip", "BMXX.TXT WLDW.TXT", "", "文件中缺少BMXX、WLDW")]
+        [InlineData("sample_book_2023_1.zip", "", "KMYE.TXT", "上传数据中2023期初数据和凭证数据为空")]
+        [InlineData("sample_years.zip", "", "book_2023.zip", "EOF in header")]
+        public void Harmless_mistakes_come_back_in_errMsg(string sample, string drop, string empty, string message)
+        {
+            string path = sample == "" ? "" : Variant(sample, drop, empty);
             var p = new AccountBRAMEREX();
             string err;
-            bool ok = p.Login(out err, path, "x") && p.GetCompanyAccountList(out err, out _, "") && p.GetAccountSet(out err, out _, "", "");
+            bool ok = p.Login(out err, path, "x") && p.GetCompanyAccountList(out err, out _, "") && p.GetAccountSet(out err, out _, "", "")
+                && p.GetDocs(out err, out _, "", "");
             Assert.False(ok);
             Assert.Equal(message, err);
         }
