@@ -23,7 +23,7 @@ namespace ExportAccountEDZ
             }
             else
             {
-                ts = DateTime.Now - dtStart;//其它区域
+                ts = DateTime.UtcNow - dtStart;//其它区域
             }
             return (Int64)ts.TotalMilliseconds;
         }

@@ -159,8 +159,8 @@ namespace ExportAccountEDZ
         {
             // Parses the chart of accounts from a JSON array. It returns false at the first
             // account whose subTypeCode GetTitleType does not know; errMsg is set, and titles
-            // already added stay in the list. Any exception also returns false, but with errMsg
-            // left "".
+            // already added stay in the list. Any exception also returns false, with its message
+            // in errMsg.
             errMsg = "";
             title = new List<Title>();
             AssistantAccountList = new List<string>();
@@ -177,7 +177,7 @@ namespace ExportAccountEDZ
                     // Strips the last segment but keeps the trailing "^": "a^b^c^" becomes
                     // "a^b^c", then "a^b^". When segments are not account codes, the parent is the
                     // row whose treePath equals this prefix exactly.
-                    string treeStr = a["treePath"].ToString().TrimEnd('^');
+                    string treeStr = ComonBase.ConvertData.ConvertToString(a["treePath"]).TrimEnd('^');
                     treeStr = treeStr.Substring(0, treeStr.LastIndexOf('^') + 1);
                     List<string> assistantTypes = new List<string>();//辅助类型
                     var assistantTypesJA = (JArray)a["assistantTypes"];
@@ -186,7 +186,7 @@ namespace ExportAccountEDZ
                     foreach (var at in assistantTypesJA) assistantTypes.Add(at["assistantAccountTypeNo"].ToString());
                     title.Add(new Title()
                     {
-                        pCode = arrPtitle.Length == 1 ? null : arrPtitle[arrPtitle.Length - 1] == ComonBase.ConvertData.ConvertToString(a["glAccountCode"]) ? arrPtitle[arrPtitle.Length - 2] : jaTitle.FirstOrDefault(x => x["treePath"].ToString() == treeStr)["glAccountCode"].ToString(),
+                        pCode = arrPtitle.Length == 1 ? null : arrPtitle[arrPtitle.Length - 1] == ComonBase.ConvertData.ConvertToString(a["glAccountCode"]) ? arrPtitle[arrPtitle.Length - 2] : jaTitle.FirstOrDefault(x => ComonBase.ConvertData.ConvertToString(x["treePath"]) == treeStr)["glAccountCode"].ToString(),
                         assistantType = string.Join(",", assistantTypes),
                         mustRelate = "Y",
                         level = ComonBase.ConvertData.ConvertToString(a["treeLevel"]),
@@ -211,9 +211,9 @@ namespace ExportAccountEDZ
                         errMsg = "未知会计准则，对应科目类型失败";
                         return false;
                     }
-                    // The flag is compared as the text "true". The ids of matching accounts are
-                    // collected in AssistantAccountList.
-                    if (a["isAssistantAccount"].ToString() == "true")
+                    // The flag is compared in lower case, so both the text "true" and a JSON boolean
+                    // match. The ids of matching accounts are collected in AssistantAccountList.
+                    if (ComonBase.ConvertData.ConvertToStringBool(a["isAssistantAccount"]) == "true")
                     {
                         AssistantAccountList.Add(a["glAccountId"].ToString());
                     }
@@ -221,7 +221,8 @@ namespace ExportAccountEDZ
                 }
                 return true;
             }
-            catch {
+            catch (Exception ex) {
+                errMsg = ex.Message;
                 return false;
             }
 
@@ -329,8 +330,8 @@ namespace ExportAccountEDZ
         {
             // Merges months into existing records instead of always adding. When a record for the
             // same code and year exists, this month's values are added to its dictionaries.
-            // Otherwise a new record is built from a differently named field set (Initial, Debit,
-            // Credit, AsubCode, ...), with "" rather than "0" as filler.
+            // Otherwise a new record is built, under glAccountCode, from a differently named field
+            // set (Initial, Debit, Credit, ...), with "" rather than "0" as filler.
             string year = dt.ToString("yyyy");
             string month = dt.ToString("MM");
             JArray ja = JArray.Parse(text);
@@ -354,7 +355,7 @@ namespace ExportAccountEDZ
                     model.quantityCreditAmount.Add(month, "0");
                     model.creditEndBalance.Add(month, "0");
                     model.fcurCreditOpeningBalance.Add(month, "0");
-                    model.debitYearTotalAmount.Add(month, "0");
+                    model.debitYearTotalAmount.Add(month, a["basePostedDr"].ToString());
                     model.fcurDebitEndBalance.Add(month, "0");
                     model.quantityDebitEndBalance.Add(month, "0");
                     model.quantityDebitAmount.Add(month, "0");
@@ -362,12 +363,12 @@ namespace ExportAccountEDZ
                     model.fcurCreditAmount.Add(month, "0");
                     model.quantityDebitOpeningBalance.Add(month, isD ? a["endingQty"].ToString() : "0");
                     model.quantityDebitYearTotalAmount.Add(month, a["postedDrQty"].ToString());
-                    model.creditOpeningBalance.Add(month, "0");
-                    model.creditYearTotalAmount.Add(month, "0");
-                    model.quantityCreditYearTotalAmount.Add(month, "0");
+                    model.creditOpeningBalance.Add(month, !isD ? a["baseEndingBalance"].ToString() : "0");
+                    model.creditYearTotalAmount.Add(month, a["basePostedCr"].ToString());
+                    model.quantityCreditYearTotalAmount.Add(month, a["postedCrQty"].ToString());
                     model.fcurDebitYearTotalAmount.Add(month, "0");
                     model.fcurCreditYearTotalAmount.Add(month, "0");
-                    model.quantityCreditOpeningBalance.Add(month, "0");
+                    model.quantityCreditOpeningBalance.Add(month, !isD ? a["endingQty"].ToString() : "0");
                 }
                 else
                 {
@@ -394,7 +395,7 @@ namespace ExportAccountEDZ
                         quantityDebitYearTotalAmount = new Dictionary<string, string>() { { month, a["DebitQut"].ToString() } },
                         creditOpeningBalance = new Dictionary<string, string>() { { month, !isD ? a["Initial"].ToString() : "" } },
                         creditYearTotalAmount = new Dictionary<string, string>() { { month, a["Credit"].ToString() } },
-                        titleCode = a["AsubCode"].ToString(),
+                        titleCode = code,
                         quantityCreditYearTotalAmount = new Dictionary<string, string>() { { month, a["CreditQut"].ToString() } },
                         fcurDebitYearTotalAmount = new Dictionary<string, string>() { { month, a["DebitFC"].ToString() } },
                         year = year,

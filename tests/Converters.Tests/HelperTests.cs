@@ -38,10 +38,20 @@ namespace Converters.Tests
             Assert.Equal(utc, Timestamp.GetDateTimeByTimestamp(1700000000, false));
 
             long unixNow = (long)(DateTime.Now - new DateTime(1970, 1, 1)).TotalMilliseconds;
-            Assert.InRange(Timestamp.GetTimestamp(false) - unixNow, 0, 5000);
+            Assert.InRange(Timestamp.GetTimestamp(false) - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), -5000, 0);
             Assert.InRange(unixNow - 8 * 3600000L - Timestamp.GetTimestamp(), -5000, 0);
             Assert.InRange(PublicVar.currentTimeMillis() - (unixNow - 8 * 3600000L), 0, 5000);
             Assert.InRange((DateTime.Now - Timestamp.GetDateTimeByTimestamp(Timestamp.GetTimestamp())).TotalSeconds, -1, 5);
+        }
+
+        [Fact]
+        public void Timestamp_outside_UTC_plus_8_gives_unix_time_whatever_the_local_zone()
+        {
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try { Assert.InRange(Timestamp.GetTimestamp(false) - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), -5000, 0); }
+            finally { Environment.SetEnvironmentVariable("TZ", tz); TimeZoneInfo.ClearCachedData(); }
         }
     }
 }

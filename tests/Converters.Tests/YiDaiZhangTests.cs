@@ -52,6 +52,10 @@ namespace Converters.Tests
             Assert.Equal("001,003", title[1].assistantType);
             Assert.Equal(new[] { "a2" }, assist);
 
+            // A JSON boolean flag, and a top account without treePath ahead of a lookup by path.
+            Assert.True(YiDaiZhangConvert.ToTitle(out err, Titles.Replace("SUB", "fuzhai").Replace("\"true\"", "true").Replace("\"treePath\":\"1001^\",", ""), out title, out assist));
+            Assert.Equal(("a2", "2202"), (assist.Single(), title[3].pCode));
+
             Assert.False(YiDaiZhangConvert.ToTitle(out err, Titles, out title, out assist));
             Assert.Equal("未知会计准则，对应科目类型失败", err);
             Assert.Equal(4, title.Count);
@@ -75,6 +79,21 @@ namespace Converters.Tests
             Assert.Equal(2, list.Count);
             Assert.Equal(("500", "650"), (list[0].debitOpeningBalance["03"], list[0].debitOpeningBalance["04"]));
             Assert.Equal(("5", "9"), (list[0].quantityDebitOpeningBalance["04"], list[0].quantityDebitYearTotalAmount["04"]));
+            Assert.Equal(("70", "30", "1", "80", "80"), (list[0].debitYearTotalAmount["04"], list[0].creditYearTotalAmount["04"],
+                list[0].quantityCreditYearTotalAmount["04"], list[1].creditOpeningBalance["04"], list[1].creditYearTotalAmount["04"]));
+        }
+
+        [Fact]
+        public void ToTitleBalance2_merges_a_later_month_into_the_record_it_added()
+        {
+            string row = """
+            [{"glAccountCode":"1001","AsubCode":"1001 现金","drCrDirection":"1","Initial":"5","InitialFC":"0","InitialQut":"0","Debit":"1","DebitQut":"0","DebitFC":"0",
+              "Credit":"0","CreditQut":"0","CreditFC":"0","baseEndingBalance":"6","endingQty":"0","basePostedDr":"1","basePostedCr":"0","postedDrQty":"0","postedCrQty":"0"}]
+            """;
+            List<TitleBalance> list = new List<TitleBalance>();
+            YiDaiZhangConvert.ToTitleBalance2(row, new DateTime(2023, 3, 1), ref list);
+            YiDaiZhangConvert.ToTitleBalance2(row, new DateTime(2023, 4, 1), ref list);
+            Assert.Equal(("1001", "5", "6"), (list.Single().titleCode, list[0].debitOpeningBalance["03"], list[0].debitOpeningBalance["04"]));
         }
 
         [Fact]
