@@ -300,7 +300,7 @@ namespace ExportAccountZENTAVEL2
 
         /// <summary>
         /// Flattens each voucher into one Docs entry per line, appended to list. Any exception
-        /// stops conversion silently, so the list may be partial.
+        /// stops conversion and is passed on to the caller.
         /// </summary>
         public static void ToDocs(string text, ref List<Docs> list, List<Title> TitleList)
         {
@@ -365,7 +365,7 @@ namespace ExportAccountZENTAVEL2
                 }
             }
             catch (Exception ex)
-            { }
+            { throw; }
         }
         public static void ToDocsPro(string text, ref List<Docs> list, List<Title> TitleList)
         {
@@ -411,7 +411,7 @@ namespace ExportAccountZENTAVEL2
                             debitAmount = ConvertData.ConvertToString(line["debit"]),
                             assistantType = string.Join(",", aatypes),
                             assistantCode = string.Join(",", aanums),
-                            makerName = ConvertData.ConvertToString(voucher["approvedBy"]),
+                            makerName = ConvertData.ConvertToString(voucher["preparedBy"]),
                             period = Convert.ToDateTime(voucher["vdate"] + "").ToString("yyyyMM"),
                             billNo = "",
                             debitAmountQ = ConvertData.ConvertToString(line["debit"]) == "0.00000000" ? "0" : (line["quantity"] + ""),
@@ -433,7 +433,7 @@ namespace ExportAccountZENTAVEL2
                 }
             }
             catch (Exception ex)
-            { }
+            { throw; }
         }
         /// <summary>
         /// Every auxiliary item is flat: level 1, a leaf, with no parent.
@@ -562,8 +562,8 @@ namespace ExportAccountZENTAVEL2
             }
         }
         /// <summary>
-        /// Any exception here ends silently and keeps the entries already added, unlike
-        /// ToTitleBalance, which lets exceptions propagate.
+        /// Any exception here stops conversion and is passed on to the caller, as in
+        /// ToTitleBalance.
         /// </summary>
         public static void ToTitleBalancePro(string text, DateTime dt, ref List<TitleBalance> list)
         {
@@ -627,7 +627,7 @@ namespace ExportAccountZENTAVEL2
                 }
             }
             catch (Exception ex)
-            { }
+            { throw; }
             
         }
 
@@ -812,7 +812,7 @@ namespace ExportAccountZENTAVEL2
                 }
             }
             catch (Exception ex)
-            { }
+            { throw; }
         }
 
     }

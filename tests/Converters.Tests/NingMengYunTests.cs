@@ -87,6 +87,19 @@ namespace Converters.Tests
             Assert.Equal(("p,c", "P1,C1", "1122", "2", "202303"), (list.Single().assistantType, list[0].assistantCode, list[0].titleCode, list[0].receiptNum, list[0].period));
         }
 
+        [Fact]
+        public void A_row_that_cannot_be_read_fails_the_conversion_instead_of_leaving_a_partial_list()
+        {
+            NingMengYunCwJpro.AssistantInfoList = new List<AssistantInfo>();
+            List<Docs> docs = new List<Docs>();
+            List<TitleBalance> tb = new List<TitleBalance>();
+            List<AssistantBalance> ab = new List<AssistantBalance>();
+            Assert.Throws<FormatException>(() => ConvertNingMengYun.ToDocs("""{"vouchers":[{"V_DATE":"","voucherline":[{"DEBIT":"1","CREDIT":"0","aaDetail":[]}]}]}""", ref docs, new List<Title>()));
+            Assert.Throws<FormatException>(() => ConvertNingMengYun.ToDocsPro("""{"data":{"data":[{"vdate":"","voucherLines":[{"debit":"1","credit":"0"}]}]}}""", ref docs, new List<Title>()));
+            Assert.Throws<FormatException>(() => ConvertNingMengYun.ToTitleBalancePro("""{"data":{"items":[{"assistingAccounting":"0","asubLevel":"x"}]}}""", new DateTime(2023, 3, 1), ref tb));
+            Assert.Throws<NullReferenceException>(() => ConvertNingMengYun.ToAssistantBalancePro("""{"data":{}}""", new DateTime(2023, 3, 1), ref ab, new List<Title>()));
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
