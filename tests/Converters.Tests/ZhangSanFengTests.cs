@@ -1,4 +1,5 @@
 extern alias zsf;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ExportAccountBase;
@@ -51,6 +52,14 @@ namespace Converters.Tests
             ConvertZhangSanFeng.ToDocs(text, ref list, page, out bool haiyou, assistants);
             Assert.Equal(more, haiyou);
             Assert.Equal(("2,4", "C1,P1", "2023-03-05", "1", "1122", "记"), (list.Single().assistantType, list[0].assistantCode, list[0].journalDate, list[0].rowNum, list[0].titleCode, list[0].type));
+        }
+
+        [Fact]
+        public void ToDocs_fails_on_an_entry_it_cannot_read_instead_of_ending_the_paging()
+        {
+            List<Docs> list = new List<Docs>();
+            Assert.Throws<NullReferenceException>(() => ConvertZhangSanFeng.ToDocs("""{"data":{"pageCount":2,"items":[{"date":"2023-03-05","voucherEntries":[{"entryNo":1}]}]}}""",
+                ref list, 1, out _, new List<AAssistant>()));
         }
 
         [Fact]

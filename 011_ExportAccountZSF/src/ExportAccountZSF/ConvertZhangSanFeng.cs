@@ -84,8 +84,9 @@ namespace ExportAccountZSF
                 }
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                errMsg = ex.Message;
                 return false;
             }
         }
@@ -159,7 +160,7 @@ namespace ExportAccountZSF
             }
             catch (Exception)
             {
-
+                throw;
 
             }
 
