@@ -116,6 +116,42 @@ public class JdjdyTests
     }
 
     [Fact]
+    public void RefusedOrListlessReply_CallFailsWithItsMessage()
+    {
+        JDJDY_Class p = new JDJDY_Class();
+        string err;
+        Assert.True(p.Login(out err, "demo", "demo123"), err);
+        Assert.True(p.GetCompanyAccountList(out err, out _, "c1"), err);
+        Assert.True(p.GetAccountSet(out err, out _, "c1", "a1"), err);
+        Assert.True(p.GetAssistantType(out err, out _, "c1", "a1"), err);
+        JObject busy = new JObject { { "success", false }, { "msg", "busy" } }, bare = new JObject { { "success", true } };
+        try
+        {
+            // the first account type and item class refused, the others answered empty
+            stub.Map("/jdjdy/gl/account", c => c.Json(c.Param("type") == "1" ? busy : new JObject { { "success", true }, { "items", new JArray() }, { "totalsize", 0 } }));
+            stub.Map("/jdjdy/bs/item", c => c.Json(c.Param("itemClassId") == "1" ? busy : new JObject { { "success", true }, { "items", new JArray() }, { "page", 1 }, { "total", 1 } }));
+            Assert.False(p.GetTitle(out err, out _, "c1", "a1"));
+            Assert.Equal("busy", err);
+            Assert.False(p.GetAssistant(out err, out _, "c1", "a1"));
+            Assert.Equal("busy", err);
+
+            // a reply without the page markers or the list
+            foreach (string path in new[] { "default.jsp", "bs/itemClass", "gl/account", "bs/item" }) stub.Map("/jdjdy/" + path, c => c.Json(bare));
+            Func<bool>[] calls = { () => p.GetAccountSet(out err, out _, "c1", "a1"), () => p.GetAssistantType(out err, out _, "c1", "a1"),
+                () => p.GetTitle(out err, out _, "c1", "a1"), () => p.GetAssistant(out err, out _, "c1", "a1") };
+            foreach (Func<bool> call in calls)
+            {
+                Assert.False(call());
+                Assert.Equal(new NullReferenceException().Message, err);
+            }
+        }
+        finally
+        {
+            new JdjdyRoutes().Map(stub);
+        }
+    }
+
+    [Fact]
     public void Login_WrongPassword_RefusedWithTheServiceMessage()
     {
         bool next = false;

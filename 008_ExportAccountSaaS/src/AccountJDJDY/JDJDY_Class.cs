@@ -151,6 +151,7 @@ namespace ExportAccountSaaS.AccountJDJDY
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -217,6 +218,7 @@ namespace ExportAccountSaaS.AccountJDJDY
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -246,13 +248,14 @@ namespace ExportAccountSaaS.AccountJDJDY
                 string url = thsifacctJar["url"].ToString();
 
                 string[] url1 = url.Split('&');
-                foreach (string item in url1)
+                for (int i = 0; i < url1.Length; i++)
                 {
-                    if (url1.Contains("companyName"))
+                    if (url1[i].Contains("companyName"))
                     {
-                        item.Split('=')[1] = Uri.EscapeDataString(item.Split('=')[1]);
+                        url1[i] = url1[i].Split('=', 2)[0] + "=" + Uri.EscapeDataString(url1[i].Split('=', 2)[1]);
                     }
                 }
+                url = string.Join("&", url1);
                 // buId is appended so the switch request targets this account's business unit.
                 url = url + "&buId=" + thsifacctJar["buId"].ToString();
                 result = JDJDY_Http.Get302("https://vip1-hz.jdy.com" + url, out errMsg);
@@ -287,7 +290,8 @@ namespace ExportAccountSaaS.AccountJDJDY
             }
             catch (Exception ex)
             {
-
+                errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -378,7 +382,8 @@ namespace ExportAccountSaaS.AccountJDJDY
             }
             catch (Exception ex)
             {
-
+                errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -480,9 +485,8 @@ namespace ExportAccountSaaS.AccountJDJDY
                             current += jsonArr1.Count;
                             mark = current < Convert.ToInt32(json["totalsize"]);
                         }
-                        // A failed page ends this type only. result keeps the last request's
-                        // outcome, which decides whether anything is stored.
-                        if (!result) break;
+                        // A failed page fails the whole call, so no partial set is stored.
+                        if (!result) return false;
                         page += 1;
                     } while (mark);
                 }
@@ -493,7 +497,8 @@ namespace ExportAccountSaaS.AccountJDJDY
             }
             catch (Exception ex)
             {
-
+                errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -541,7 +546,7 @@ namespace ExportAccountSaaS.AccountJDJDY
                             }
                             mark = Convert.ToInt32(json["page"]) < Convert.ToInt32(json["total"]);
                         }
-                        if (!result) break;
+                        if (!result) return false;
                         page += 1;
                     } while (mark);
                 }
@@ -550,7 +555,8 @@ namespace ExportAccountSaaS.AccountJDJDY
             }
             catch (Exception ex)
             {
-
+                errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -670,6 +676,7 @@ namespace ExportAccountSaaS.AccountJDJDY
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -831,6 +838,7 @@ namespace ExportAccountSaaS.AccountJDJDY
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
