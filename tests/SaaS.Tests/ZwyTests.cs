@@ -92,6 +92,33 @@ public class ZwyTests
     }
 
     [Fact]
+    public void YearOfTwoListPages_EachEntryStoredOnce_ListlessReplyFails()
+    {
+        ZWY_V6_0_Class p = new ZWY_V6_0_Class();
+        string err;
+        Assert.True(p.Login(out err, "demo", "demo123"), err);
+        Assert.True(p.GetAccountSet(out err, out _, "", "c1"), err);
+        Assert.True(p.GetAssistantType(out err, out _, "", "c1"), err);
+        try
+        {
+            // the list reports 101 vouchers, two pages of 100, each page with its own maker
+            stub.Map("/zwy/acct/gl/voucher", c => c.Json(c.Param("page") == "1" || c.Param("page") == "2"
+                ? new JObject { { "total", 101 }, { "rows", new JArray(new JObject { { "cell", new JArray(0, 1, 2, 3, 4, 5, 6, "制单" + c.Param("page")) } }) } }
+                : new JObject { { "success", false }, { "msg", "暂无查询结果" } }));
+            Assert.True(p.GetDocs(out err, out _, "", "c1"), err);
+            Assert.Equal(book["vouchers"].Sum(v => v["entries"].Count()), Table("GetDocs").Count);
+
+            stub.Map("/zwy/acct/gl/account", c => c.Json(new JObject()));
+            Assert.False(p.GetTitle(out err, out _, "", "c1"));
+            Assert.Equal(new NullReferenceException().Message, err);
+        }
+        finally
+        {
+            new ZwyRoutes().Map(stub);
+        }
+    }
+
+    [Fact]
     public void Login_WrongPassword_RefusedWithServiceMessage()
     {
         ZWY_V6_0_Class p = new ZWY_V6_0_Class();

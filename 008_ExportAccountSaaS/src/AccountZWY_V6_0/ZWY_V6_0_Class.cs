@@ -120,12 +120,11 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
                         //只添加录入客户
                         origJar = new JArray(origJar.Where(x => x["isCreateAccount"].ToString().ToUpper() == "TRUE"));
                         accountJar = new JArray(accountJar.Union(origJar));
-                        // lastPage "FALSE" means more pages follow; a failed request ends paging
-                        // and its result is still passed on to the save.
+                        // lastPage "FALSE" means more pages follow; a failed request fails the call.
                         next = j["lastPage"].ToString().ToUpper() == "FALSE" ? true : false;
                     }
                     if (!result)
-                        break;
+                        return false;
 
                     page++;
                 } while (next);
@@ -134,6 +133,7 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
 
             return result;
@@ -187,6 +187,7 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -264,6 +265,7 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
 
             return result;
@@ -332,6 +334,7 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -371,12 +374,11 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
                                 }
                                 jarRes.Add(jt_new);
                             }
-                            // Paging stops once the running total across all categories reaches
-                            // this category's total, so later categories can end after one page.
-                            next = jarRes.Count < Convert.ToInt32(j["total"]);
+                            // Paging stops once this category's pages cover its total.
+                            next = page * rows < Convert.ToInt32(j["total"]);
                         }
                         if (!result)
-                            break;
+                            return false;
                         page++;
                     } while (next);
                 }
@@ -385,6 +387,7 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -429,6 +432,7 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
@@ -492,9 +496,9 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
                 }
                 result = jdb.JArrayToDBTable("GetAssistantBalance", jarRes, ref errMsg);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                errMsg = ex.Message;
             }
             return result;
         }
@@ -552,12 +556,12 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
                         // stamped on every exported row of this pass as makerName.
                         JArray jcells = JArray.Parse(jrows[0]["cell"].ToString());
                         string operatorName = jcells[7].ToString();
+                        // The export below holds the whole year, so it is read on the first page only.
+                        if (page > 1)
+                            continue;
                         // 生成1-3秒的随机延迟时间
                         delayMs = random.Next(1000, 3000);
                         Thread.Sleep(delayMs);
-                        // The export is requested per page of the list query but always with the
-                        // same period range and no page number, so each pass over this loop reads
-                        // the whole year's export again.
                         result = ZWY_V6_0_Http.gl_voucher_exportPOST(kssj, dqsj, out errMsg);
                         if (result)
                         {
@@ -630,6 +634,8 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
                                 }
                             }
                         }
+                        if (!result)
+                            return false;
                     }
                 }
                 result = jdb.JArrayToDBTable("GetDocs", jar, ref errMsg);
@@ -637,6 +643,7 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
             catch (Exception ex)
             {
                 errMsg = ex.Message;
+                result = false;
             }
             return result;
         }
