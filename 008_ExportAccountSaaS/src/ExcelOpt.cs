@@ -52,6 +52,7 @@ namespace ExportAccountSaaS
                     }
 
                     var sheet = wk.GetSheetAt(0); // 获取第一个sheet  
+                    IFormulaEvaluator evaluator = wk.GetCreationHelper().CreateFormulaEvaluator();
                     var headerRow = sheet.GetRow(startLine);
                     // Columns come from the header row's LastCellNum, so cells to the right of the
                     // last header cell are never read.
@@ -61,8 +62,7 @@ namespace ExportAccountSaaS
                         // DataTable then assigns a default name to each empty one.
                         dt.Columns.Add(headerRow.GetCell(j) + "", typeof(string));
                     }
-                    // Data rows stop at index 65534 even if more rows have values.
-                    for (int i = (startLine + 1); i < 65535; i++)
+                    for (int i = (startLine + 1); i <= sheet.LastRowNum; i++)
                     {
                         var row = sheet.GetRow(i);
                         // A gap in the key column ends the import, so rows after the first blank
@@ -75,7 +75,7 @@ namespace ExportAccountSaaS
                                 if (row.GetCell(j) == null)
                                     drr[j] = "";//空字符串
                                 else
-                                    drr[j] = row.GetCell(j) + "";
+                                    drr[j] = evaluator.EvaluateInCell(row.GetCell(j)) + "";//公式取计算值
                             }
                             dt.Rows.Add(drr);
                         }
@@ -128,12 +128,13 @@ namespace ExportAccountSaaS
                         pkg = new HSSFWorkbook(stream);
                     }
                     var sheet = pkg.GetSheetAt(0); // 获取第一个sheet  
+                    IFormulaEvaluator evaluator = pkg.GetCreationHelper().CreateFormulaEvaluator();
                     var headerRow = sheet.GetRow(startLine);
                     for (int j = 0; j < headerRow.LastCellNum; j++)
                     {
                         dt.Columns.Add(headerRow.GetCell(j) + "", typeof(string));
                     }
-                    for (int i = (startLine + 1); i < 65535; i++)
+                    for (int i = (startLine + 1); i <= sheet.LastRowNum; i++)
                     {
                         var row = sheet.GetRow(i);
                         if (row != null && row.GetCell(judgeCell) != null && !String.IsNullOrEmpty(row.GetCell(judgeCell) + ""))
@@ -144,7 +145,7 @@ namespace ExportAccountSaaS
                                 if (row.GetCell(j) == null)
                                     drr[j] = "";//空字符串
                                 else
-                                    drr[j] = row.GetCell(j) + "";
+                                    drr[j] = evaluator.EvaluateInCell(row.GetCell(j)) + "";//公式取计算值
                             }
                             dt.Rows.Add(drr);
                         }

@@ -32,6 +32,8 @@ namespace ExportAccountSaaS
             catch (Exception ex)
             {
                 Console.WriteLine($"方法1失败: {ex.Message}");
+                // 按路径打开的包占用文件，先关闭
+                if (pkg != null) pkg.Revert();
                 try
                 {
                     // 尝试2：使用FileStream
@@ -49,7 +51,7 @@ namespace ExportAccountSaaS
                     Console.WriteLine($"方法2失败: {ex2.Message}");
                     // 方法3：使用MemoryStream读取
                     Console.WriteLine("方法3：使用MemoryStream + OPCPackage...");
-                    return ReadWithMemoryStream(filePath);
+                    return ReadWithMemoryStream(filePath, ref pkg);
                 }
             }
         }
@@ -57,7 +59,7 @@ namespace ExportAccountSaaS
         /// <summary>
         /// 使用MemoryStream读取
         /// </summary>
-        private XSSFWorkbook ReadWithMemoryStream(string filePath)
+        private XSSFWorkbook ReadWithMemoryStream(string filePath, ref OPCPackage pkg)
         {
             // The whole file is loaded into memory, so the disk file is no longer held open while
             // the workbook is read.
@@ -65,7 +67,7 @@ namespace ExportAccountSaaS
 
             using (MemoryStream ms = new MemoryStream(fileData))
             {
-                OPCPackage pkg = OPCPackage.Open(ms);
+                pkg = OPCPackage.Open(ms);
                 return new XSSFWorkbook(pkg);
             }
         }

@@ -49,7 +49,9 @@ public class ExcelTests
             {
                 IRow r = sheet.CreateRow(i);
                 string[] cells = s.rows[i].Split('|');
-                for (int j = 0; j < cells.Length; j++) r.CreateCell(j).SetCellValue(cells[j]);
+                for (int j = 0; j < cells.Length; j++)
+                    if (cells[j].StartsWith("=")) r.CreateCell(j).SetCellFormula(cells[j].Substring(1));
+                    else r.CreateCell(j).SetCellValue(cells[j]);
             }
         }
         using (MemoryStream ms = new MemoryStream())
@@ -93,6 +95,9 @@ public class ExcelTests
         Dictionary<string, DataTable> d;
         Assert.True(ExcelTemplate_Http.ExcelRead(f, out d));
         DataTable ye = d["科目余额表"], pz = d["凭证"];
+        // a credit line whose debit cell holds 0 prices from the credit amount
+        pz.Rows[1]["*借方金额"] = "0";
+        pz.Rows[1]["数量"] = "8";
         // two-row caption of the balance sheet; data after it; a blank row ends a sheet
         Assert.Equal("5000", ye.Rows[0]["期初借方_本币金额"]);
         Assert.Contains("贷方本年累计_本币金额", ye.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
@@ -106,6 +111,7 @@ public class ExcelTests
         Assert.Equal("1", title.Rows[2]["辅助核算类型"]);
         Assert.Equal(new object[] { "2024-01-15", "记", "1", "250" }, new[] { "*记账日期", "凭证类型", "分录序号", "单价" }.Select(c => pz.Rows[0][c] + ""));
         Assert.Equal("2", pz.Rows[1]["分录序号"] + "");
+        Assert.Equal("125", pz.Rows[1]["单价"] + "");
 
         string txt = Path.ChangeExtension(f, ".txt");
         File.Move(f, txt);
@@ -120,6 +126,7 @@ public class ExcelTests
     [InlineData("辅助核算", 0, "*辅助编码", "A01", "辅助核算表第3行辅助编码不合法")]
     [InlineData("辅助核算", 1, "税号", "123", "辅助核算表第4行税号必须为15、18、20位长度的数字或字母组合")]
     [InlineData("科目余额表", 2, "*科目编码", "11220", "科目余额表第6行编码不符合科目编码规则设置")]
+    [InlineData("科目余额表", 1, "*科目编码|*科目名称|外币核算", "1002|现金|USD", "科目余额表第4行存在相同科目编码不通科目名称的情况")]
     [InlineData("凭证", 0, "客户编码", "009", "凭证表第4行客户编码不存在")]
     [InlineData("凭证", 0, "*科目名称", "应收款", "1122科目余额表第6行与凭证表第4行科目名称不一致")]
     [InlineData("凭证", 1, "*科目编码|*科目名称|*科目类别|*科目方向", "1002|银行存款|资产|借", "凭证表中第5行为非末级科目")]
@@ -164,6 +171,20 @@ public class ExcelTests
     }
 
     [Fact]
+    public void FormulaCell_ReadAsItsValue()
+    {
+        byte[] b = Book(true, ("S", new[] { "a|b", "xy|=LEN(A2)" }));
+        DataTable dt;
+        Assert.True(ExcelOpt.ExcelReadBase64("xlsx", Convert.ToBase64String(b), out dt));
+        Assert.Equal("2", dt.Rows[0]["b"]);
+        Assert.True(ExcelOpt.ExcelReadBase64_("xlsx", Convert.ToBase64String(b), out dt));
+        Assert.Equal("2", dt.Rows[0]["b"]);
+        Dictionary<string, DataTable> d;
+        Assert.True(ExcelTemplate_Http.ExcelRead(File_(".xlsx", b), out d));
+        Assert.Equal("2", d["S"].Rows[0]["b"]);
+    }
+
+    [Fact]
     public void NPOIOPCReader_FileOrNotAPackage()
     {
         string f = File_(".xlsx", Book(true, ("S", new[] { "a|b" })));
@@ -174,6 +195,11 @@ public class ExcelTests
         pkg.Revert();
         File.WriteAllBytes(f, new byte[] { 1, 2, 3 });
         Assert.ThrowsAny<Exception>(() => new NPOIOPCReader().ReadExcelWithOPC(f, ref pkg));
+        File.Delete(f);
+        // a package without a workbook: every way fails, and the file is not left open
+        OPCPackage.Create(f).Close();
+        Assert.ThrowsAny<Exception>(() => new NPOIOPCReader().ReadExcelWithOPC(f, ref pkg));
+        Assert.DoesNotContain(f, Directory.GetFiles("/proc/self/fd").Select(x => new FileInfo(x).LinkTarget));
         File.Delete(f);
     }
 }

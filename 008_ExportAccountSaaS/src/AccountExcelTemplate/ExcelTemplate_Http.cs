@@ -40,6 +40,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                     {
                         workbook = new HSSFWorkbook(fs);
                     }
+                    IFormulaEvaluator evaluator = workbook.GetCreationHelper().CreateFormulaEvaluator();
                     for (int i = 0; i < workbook.NumberOfSheets; i++)
                     {
                         ISheet sheet = workbook.GetSheetAt(i);
@@ -108,9 +109,8 @@ namespace ExportAccountSaaS.AccountExcelTemplate
 
                         // Rows are read until the first null row or the first row whose cells
                         // under the header columns are all empty, so a blank line inside a sheet
-                        // ends the data and anything after it is ignored. The upper bound 65535
-                        // caps the scan at the legacy .xls row range even for .xlsx files.
-                        for (int k = (headRowNum + 1); k < 65535; k++)
+                        // ends the data and anything after it is ignored.
+                        for (int k = (headRowNum + 1); k <= sheet.LastRowNum; k++)
                         {
                             bool haveValue = false;
                             IRow row = sheet.GetRow(k);
@@ -135,7 +135,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                                 for (int j = 0; j < dt.Columns.Count; j++)
                                 {
                                     if (row.GetCell(j) == null) dataRow[j] = "";
-                                    else dataRow[j] = row.GetCell(j) + "";
+                                    else dataRow[j] = evaluator.EvaluateInCell(row.GetCell(j)) + "";//公式取计算值
                                 }
                                 dt.Rows.Add(dataRow);
                             }
@@ -601,9 +601,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                     // the error message.
                     int len = kmbm_.Length - 2;
                     var list = rows.Where(p => p.value.Field<string>("*科目编码") == kmbm_ && p.value.Field<string>("*科目名称") != kmmc_).ToList();
-                    // Count must exceed 1, so a single conflicting row with the same code but a
-                    // different name is not reported.
-                    if (list.Count() > 1)
+                    if (list.Count() > 0)
                     {
                         errMsg = string.Format("科目余额表第{0}行存在相同科目编码不通科目名称的情况", row.index + indexNum);
                         return false;
@@ -645,7 +643,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                     string kmmc_ = row.value.Field<string>("*科目名称");
                     int len = kmbm_.Length - 2;
                     var list = rows.Where(p => p.value.Field<string>("*科目编码") == kmbm_ && p.value.Field<string>("*科目名称") != kmmc_).ToList();
-                    if (list.Count() > 1)
+                    if (list.Count() > 0)
                     {
                         errMsg = string.Format("凭证表第{0}行存在相同科目编码不通科目名称的情况", row.index + indexNum);
                         return false;
@@ -837,7 +835,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                 var newCodeGroup = km_Table.AsEnumerable().GroupBy(x => x.Field<string>("*科目编码"));
                 foreach (var codeGroup in newCodeGroup)
                 {
-                    var wbhsGroup = codeGroup.Select(x => x.Field<string>("外币核算")).ToList().Distinct();
+                    var wbhsGroup = codeGroup.Select(x => x.Field<string>("外币核算")).Where(x => !string.IsNullOrEmpty(x)).ToList().Distinct();
                     var wbhsRow = codeGroup.FirstOrDefault();
                     // This runs before the de-duplication below, so the joined currency list ends
                     // up on the row that is kept, which is the first row of each code.
@@ -1056,7 +1054,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                     }
                     // je is the debit amount if it parses, otherwise the credit amount. It is the
                     // base for unit price and exchange rate. An empty debit cell makes the first
-                    // TryParse fail, so the credit value is used.
+                    // TryParse fail, and a zero debit is passed over, so the credit value is used.
                     decimal je = new decimal();
                     //金额
                     if (!decimal.TryParse(row["*借方金额"] + "", out je))
@@ -1067,6 +1065,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                             return false;
                         }
                     }
+                    if (je == decimal.Zero) decimal.TryParse(row["*贷方金额"] + "", out je);
                     decimal jfje = new decimal();
                     decimal dfje = new decimal();
                     decimal.TryParse(row["*借方金额"] + "", out jfje);
@@ -1107,14 +1106,15 @@ namespace ExportAccountSaaS.AccountExcelTemplate
 
                 //判断同一会计年度内凭证类型和凭证号不重复
                 var rows = dataTable.AsEnumerable().Select((value, i) => new { value, index = i });
-                // The first grouping keeps one row per date and stripped voucher number. The
+                // The first grouping keeps one row per date, stripped voucher number and type. The
                 // second then flags a voucher number and type reused on different dates within the
                 // same month. Example: 记-1 on two different days in one month is an error; 记-1 on
                 // one day across several lines is not.
                 var temGroup = rows.GroupBy(x => new
                 {
                     jzrq = x.value.Field<string>("*记账日期"),
-                    pzh = x.value.Field<string>("*凭证号").TrimStart(new char[] { '0' })
+                    pzh = x.value.Field<string>("*凭证号").TrimStart(new char[] { '0' }),
+                    pzlx = x.value.Field<string>("凭证类型")
                 }).Select(group => group.FirstOrDefault());
 
                 var group1 = temGroup.GroupBy(x => new
@@ -1180,8 +1180,8 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                 }
 
                 // Renumbers each voucher's lines from 1. Lines with a given number come first,
-                // then lines without one in their original order. The order is by string, so "10"
-                // sorts before "2". Line numbers are rewritten in place.
+                // then lines without one in their original order. The order is by number, so "2"
+                // sorts before "10". Line numbers are rewritten in place.
                 foreach (var item in group3)
                 {
                     var temp6 = item.GroupBy(x => !string.IsNullOrEmpty(x.value.Field<string>("分录序号")));
@@ -1191,7 +1191,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                     #region 借贷排序
                     if (temp7 != null)
                     {
-                        foreach (var temp8 in temp7.OrderBy(x => x.value.Field<string>("分录序号")))
+                        foreach (var temp8 in temp7.OrderBy(x => int.Parse(x.value.Field<string>("分录序号"))))
                         {
                             temp8.value["分录序号"] = num;
                             num++;
