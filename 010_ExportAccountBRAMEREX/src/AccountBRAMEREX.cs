@@ -309,18 +309,18 @@ namespace ExportAccountBRAMEREX
                     var codeLeng = new Dictionary<int, int>();
                     // Builds a map from account level (a2) to code length, taken from the first
                     // account at each level; e.g. levels 1,2,3 give lengths 4,6,8.
-                    var list = kjkmJar.GroupBy(x => ((JToken)x["a2"]).ToString());
+                    var list = kjkmJar.GroupBy(x => x["a2"].ToString());
                     foreach (var x in list)
                     {
                         // A level that appears twice cannot occur because the keys come from
                         // GroupBy; int.Parse throws if a level is not numeric.
-                        codeLeng.Add(int.Parse(((JToken)x.Key).ToString()), ((JToken)x.FirstOrDefault()["a0"]).ToString().Length);
+                        codeLeng.Add(int.Parse(x.Key), x.FirstOrDefault()["a0"].ToString().Length);
                     }
 
                     foreach (var item in kjkmJar)
                     {
-                        JObject jobj = (JObject)JObject.FromObject(item);
-                        var code = ((JToken)jobj["a0"]).ToString();
+                        JObject jobj = JObject.FromObject(item);
+                        var code = jobj["a0"].ToString();
                         var pCode = "";
                         var last = "";
                         // Finds the account's level from its code length; if no length matches,
@@ -336,22 +336,22 @@ namespace ExportAccountBRAMEREX
                         }
 
                         // An account is a leaf ("Y") only when no other code starts with its code.
-                        if (kjkmJar.Count(x => ((JToken)x["a0"]).ToString().StartsWith(code)) == 1)
+                        if (kjkmJar.Count(x => x["a0"].ToString().StartsWith(code)) == 1)
                             last = "Y";
                         else
                             last = "N";
                         jobj.Add("pCode", pCode);
                         jobj.Add("last", last);
-                        var a4 = ((JToken)jobj["a4"]).ToString();
+                        var a4 = jobj["a4"].ToString();
                         // Takes only balance rows that carry an auxiliary item (a2 not empty) for
                         // this code; their first letter gives the auxiliary type.
-                        var kmyeItem = kmyeJar.FirstOrDefault(x => ((JToken)x["a0"]).ToString() == code && !string.IsNullOrEmpty(((JToken)x["a2"]).ToString()));
+                        var kmyeItem = kmyeJar.FirstOrDefault(x => x["a0"].ToString() == code && !string.IsNullOrEmpty(x["a2"].ToString()));
                         JToken pzItem = null;
                         if (kmyeItem == null || kmyeItem.Count() == 0)
                         {
                             // Without such a balance row, the first voucher line on this code (a5)
                             // is used as the fallback source.
-                            pzItem = pzJar.FirstOrDefault(x => ((JToken)x["a5"]).ToString() == code);
+                            pzItem = pzJar.FirstOrDefault(x => x["a5"].ToString() == code);
                         }
 
                         if (!string.IsNullOrEmpty(a4))
@@ -363,19 +363,19 @@ namespace ExportAccountBRAMEREX
                             {
                                 if (kmyeItem != null && kmyeItem.Count() > 0)
                                 {
-                                    jobj["a4"] = string.IsNullOrEmpty(((JToken)kmyeItem["a2"]).ToString()) ? "" : ((JToken)kmyeItem["a2"]).ToString().Substring(0, 1);
+                                    jobj["a4"] = string.IsNullOrEmpty(kmyeItem["a2"].ToString()) ? "" : kmyeItem["a2"].ToString().Substring(0, 1);
                                 }
                                 else
                                 {
                                     if (pzItem != null && pzItem.Count() > 0)
                                     {
-                                        jobj["a4"] = string.IsNullOrEmpty(((JToken)pzItem["a14"]).ToString()) ? "" : ((JToken)pzItem["a14"]).ToString().Substring(0, 1);
+                                        jobj["a4"] = string.IsNullOrEmpty(pzItem["a14"].ToString()) ? "" : pzItem["a14"].ToString().Substring(0, 1);
                                     }
                                 }
                             }
                             else
                             {
-                                if (((JToken)jobj["a4"]).ToString() == "人员")
+                                if (jobj["a4"].ToString() == "人员")
                                 {
                                     // "人员" does not appear in dicAssistant, so it is mapped to "e"
                                     // explicitly.
@@ -386,21 +386,21 @@ namespace ExportAccountBRAMEREX
                             }
                         }
 
-                        var spe = "";
+                        var fcurCode = "";
                         if (kmyeItem != null && kmyeItem.Count() > 0)
                         {
-                            spe = ((JToken)kmyeItem["a1"]).ToString();
+                            fcurCode = kmyeItem["a1"].ToString();
                         }
                         else
                         {
                             if (pzItem != null && pzItem.Count() > 0)
                             {
-                                spe = ((JToken)pzItem["a8"]).ToString();
+                                fcurCode = pzItem["a8"].ToString();
                             }
                         }
                         // A currency of CNY counts as the base currency and is stored as empty;
                         // any other value is kept as the foreign currency code.
-                        jobj.Add("fcurCode", spe == "CNY" ? "" : spe);
+                        jobj.Add("fcurCode", fcurCode == "CNY" ? "" : fcurCode);
 
                         jArr.Add(jobj);
                     }
@@ -459,8 +459,8 @@ namespace ExportAccountBRAMEREX
                     foreach (var item in content)
                     {
                         JObject jObj = new JObject();
-                        jObj.Add("a0", ((JToken)item["a0"]).ToString());
-                        jObj.Add("a1", ((JToken)item["a1"]).ToString());
+                        jObj.Add("a0", item["a0"].ToString());
+                        jObj.Add("a1", item["a1"].ToString());
                         jObj.Add("a2", "");
                         jObj.Add("specification", "");
                         jObj.Add("unit", "");
@@ -470,14 +470,14 @@ namespace ExportAccountBRAMEREX
                                 // WLDW holds both customers and suppliers; its a2 holds the type
                                 // name, which is mapped to "c" or "s". An unmatched name yields
                                 // null.
-                                jObj["a2"] = dicAssistant.FirstOrDefault(x => x.Value == ((JToken)item["a2"]).ToString()).Key;
+                                jObj["a2"] = dicAssistant.FirstOrDefault(x => x.Value == item["a2"].ToString()).Key;
                                 break;
                             case "CHXX.TXT":
                                 jObj["a2"] = "i";
                                 // The specification is quote- and bracket-escaped here, but name
                                 // and unit are not.
-                                jObj["specification"] = SqlEscape(((JToken)item["a2"]).ToString());
-                                jObj["unit"] = ((JToken)item["a3"]).ToString();
+                                jObj["specification"] = SqlEscape(item["a2"].ToString());
+                                jObj["unit"] = item["a3"].ToString();
                                 break;
                             case "PERSON.TXT":
                                 jObj["a2"] = "e";
@@ -547,26 +547,26 @@ namespace ExportAccountBRAMEREX
                 JArray jArr = new JArray();
                 // Takes balance rows for the start month with no auxiliary item. PadLeft makes "3"
                 // match "03"; initMonth is empty unless GetAccountSet ran first.
-                List<JToken> kmyeList = kmyeJar.Where(x => ((JToken)x["a15"]).ToString().PadLeft(2, '0') == initMonth.PadLeft(2, '0') && string.IsNullOrEmpty(((JToken)x["a2"]).ToString())).ToList();
+                List<JToken> kmyeList = kmyeJar.Where(x => x["a15"].ToString().PadLeft(2, '0') == initMonth.PadLeft(2, '0') && string.IsNullOrEmpty(x["a2"].ToString())).ToList();
                 foreach (var item in kmyeList)
                 {
                     // A balance code that is not present in KJKM leaves km null, and the next line
                     // throws into the catch.
-                    var km = kjkmJar.FirstOrDefault(x => ((JToken)x["a0"]).ToString() == (((JToken)item["a0"]).ToString()));
-                    JObject jObj = (JObject)JObject.FromObject(item);
+                    var km = kjkmJar.FirstOrDefault(x => x["a0"].ToString() == item["a0"].ToString());
+                    JObject jObj = JObject.FromObject(item);
                     jObj.Add("year", initYear);
-                    jObj.Add("unit", ((JToken)km["a6"]).ToString());
+                    jObj.Add("unit", km["a6"].ToString());
                     // A debit-side account ("借") gets direction 1; everything else gets -1.
-                    jObj.Add("kmfx", ((JToken)km["a7"]).ToString() == "借" ? 1 : -1);
+                    jObj.Add("kmfx", km["a7"].ToString() == "借" ? 1 : -1);
                     // Year-to-date totals come from QCLJ and are matched on the account code and
                     // on QCLJ a1 equal to the balance row's a2; with no match, every total is "0".
-                    var itemBNLJ = bnljJar.FirstOrDefault(x => ((JToken)x["a0"]).ToString() == (((JToken)item["a0"]).ToString()) && ((JToken)x["a1"]).ToString() == (((JToken)item["a2"]).ToString()));
-                    jObj.Add("debitYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a2"]).ToString() : "0");
-                    jObj.Add("creditYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a5"]).ToString() : "0");
-                    jObj.Add("quantityDebitYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a3"]).ToString() : "0");
-                    jObj.Add("quantityCreditYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a6"]).ToString() : "0");
-                    jObj.Add("fcurDebitYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a4"]).ToString() : "0");
-                    jObj.Add("fcurCreditYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a7"]).ToString() : "0");
+                    var itemBNLJ = bnljJar.FirstOrDefault(x => x["a0"].ToString() == item["a0"].ToString() && x["a1"].ToString() == item["a2"].ToString());
+                    jObj.Add("debitYearTotalAmount", itemBNLJ != null ? itemBNLJ["a2"].ToString() : "0");
+                    jObj.Add("creditYearTotalAmount", itemBNLJ != null ? itemBNLJ["a5"].ToString() : "0");
+                    jObj.Add("quantityDebitYearTotalAmount", itemBNLJ != null ? itemBNLJ["a3"].ToString() : "0");
+                    jObj.Add("quantityCreditYearTotalAmount", itemBNLJ != null ? itemBNLJ["a6"].ToString() : "0");
+                    jObj.Add("fcurDebitYearTotalAmount", itemBNLJ != null ? itemBNLJ["a4"].ToString() : "0");
+                    jObj.Add("fcurCreditYearTotalAmount", itemBNLJ != null ? itemBNLJ["a7"].ToString() : "0");
 
                     jArr.Add(jObj);
                 }
@@ -625,21 +625,21 @@ namespace ExportAccountBRAMEREX
                 JArray jArr = new JArray();
                 // The same as the account balances, but only for rows that carry an auxiliary
                 // item.
-                List<JToken> kmyeList = kmyeJar.Where(x => ((JToken)x["a15"]).ToString().PadLeft(2, '0') == initMonth.PadLeft(2, '0') && !string.IsNullOrEmpty(((JToken)x["a2"]).ToString())).ToList();
+                List<JToken> kmyeList = kmyeJar.Where(x => x["a15"].ToString().PadLeft(2, '0') == initMonth.PadLeft(2, '0') && !string.IsNullOrEmpty(x["a2"].ToString())).ToList();
                 foreach (var item in kmyeList)
                 {
-                    var km = kjkmJar.FirstOrDefault(x => ((JToken)x["a0"]).ToString() == (((JToken)item["a0"]).ToString()));
-                    JObject jObj = (JObject)JObject.FromObject(item);
+                    var km = kjkmJar.FirstOrDefault(x => x["a0"].ToString() == item["a0"].ToString());
+                    JObject jObj = JObject.FromObject(item);
                     jObj.Add("year", initYear);
-                    jObj.Add("unit", ((JToken)km["a6"]).ToString());
-                    jObj.Add("kmfx", ((JToken)km["a7"]).ToString() == "借" ? 1 : -1);
-                    var itemBNLJ = bnljJar.FirstOrDefault(x => ((JToken)x["a0"]).ToString() == (((JToken)item["a0"]).ToString()) && ((JToken)x["a1"]).ToString() == (((JToken)item["a2"]).ToString()));
-                    jObj.Add("debitYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a2"]).ToString() : "0");
-                    jObj.Add("creditYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a5"]).ToString() : "0");
-                    jObj.Add("quantityDebitYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a3"]).ToString() : "0");
-                    jObj.Add("quantityCreditYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a6"]).ToString() : "0");
-                    jObj.Add("fcurDebitYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a4"]).ToString() : "0");
-                    jObj.Add("fcurCreditYearTotalAmount", itemBNLJ != null ? ((JToken)itemBNLJ["a7"]).ToString() : "0");
+                    jObj.Add("unit", km["a6"].ToString());
+                    jObj.Add("kmfx", km["a7"].ToString() == "借" ? 1 : -1);
+                    var itemBNLJ = bnljJar.FirstOrDefault(x => x["a0"].ToString() == item["a0"].ToString() && x["a1"].ToString() == item["a2"].ToString());
+                    jObj.Add("debitYearTotalAmount", itemBNLJ != null ? itemBNLJ["a2"].ToString() : "0");
+                    jObj.Add("creditYearTotalAmount", itemBNLJ != null ? itemBNLJ["a5"].ToString() : "0");
+                    jObj.Add("quantityDebitYearTotalAmount", itemBNLJ != null ? itemBNLJ["a3"].ToString() : "0");
+                    jObj.Add("quantityCreditYearTotalAmount", itemBNLJ != null ? itemBNLJ["a6"].ToString() : "0");
+                    jObj.Add("fcurDebitYearTotalAmount", itemBNLJ != null ? itemBNLJ["a4"].ToString() : "0");
+                    jObj.Add("fcurCreditYearTotalAmount", itemBNLJ != null ? itemBNLJ["a7"].ToString() : "0");
 
                     jArr.Add(jObj);
                 }
@@ -753,7 +753,7 @@ namespace ExportAccountBRAMEREX
         }
 
         /// <summary>
-        /// Doubles single quotes and brackets brackets for SQL literals and LIKE patterns; null or
+        /// Doubles single quotes and "]", and brackets "[", for SQL literals and LIKE patterns; null or
         /// empty input is returned unchanged.
         /// </summary>
         public static string SqlEscape(string value)

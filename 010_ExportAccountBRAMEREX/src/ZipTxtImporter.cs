@@ -30,7 +30,7 @@ namespace ExportAccountBRAMEREX
                     // Directory entries are read as well; they contribute an empty string.
                     while ((theEntry = zipFile.GetNextEntry()) != null)
                     {
-                        String stringReadLine = "";
+                        String contentBase64 = "";
                         using (MemoryStream mStream = new MemoryStream())
                         {
                             byte[] data = new byte[4096];
@@ -41,10 +41,10 @@ namespace ExportAccountBRAMEREX
                             {
                                 mStream.Write(data, 0, size);
                             }
-                            stringReadLine = Convert.ToBase64String(mStream.ToArray());
+                            contentBase64 = Convert.ToBase64String(mStream.ToArray());
                             mStream.Close();
                         }
-                        zipList.Add(theEntry.Name, stringReadLine);
+                        zipList.Add(theEntry.Name, contentBase64);
 
                     }
                     // The stream is closed without closing the underlying file here; the file
@@ -82,7 +82,7 @@ namespace ExportAccountBRAMEREX
 
                         while ((theEntry = zipFile.GetNextEntry()) != null)
                         {
-                            string stringReadLine = "";
+                            string text = "";
                             using (MemoryStream mStream = new MemoryStream())
                             {
                                 byte[] data = new byte[4096];
@@ -92,10 +92,10 @@ namespace ExportAccountBRAMEREX
                                     mStream.Write(data, 0, size);
                                 }
                                 // Every entry is treated as GB2312, whatever its real content.
-                                stringReadLine = Encoding.GetEncoding("GB2312").GetString(mStream.ToArray());
+                                text = Encoding.GetEncoding("GB2312").GetString(mStream.ToArray());
                                 mStream.Close();
                             }
-                            txtList.Add(new TxtContentModel() { fileName = theEntry.Name, content = stringReadLine });
+                            txtList.Add(new TxtContentModel() { fileName = theEntry.Name, content = text });
 
                         }
                     }
