@@ -78,8 +78,7 @@ namespace DataUtils
                                 cmd.Parameters.Add(para);
                         }
 
-                        int result = cmd.ExecuteNonQuery();
-                        return result;
+                        return cmd.ExecuteNonQuery();
                     }
                 }
             }

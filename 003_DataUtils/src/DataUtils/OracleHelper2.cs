@@ -135,7 +135,7 @@ namespace DataUtils
                             // The second argument goes to the (string, object) constructor
                             // overload, so the enum value becomes the parameter's initial value.
                             // It is then replaced by the dictionary value on the next line.
-                            OracleParameter param=new OracleParameter(key,(object)SqlDbType.NText);
+                            OracleParameter param=new OracleParameter(key,SqlDbType.NText);
                             param.Value=paramlist[key];
                             com.Parameters.Add(param);
                         }

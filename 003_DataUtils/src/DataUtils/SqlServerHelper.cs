@@ -57,8 +57,7 @@ namespace DataUtils
                                 cmd.Parameters.Add(para);
                         }
 
-                        int result = cmd.ExecuteNonQuery();
-                        return result;
+                        return cmd.ExecuteNonQuery();
                     }
                 }
             }

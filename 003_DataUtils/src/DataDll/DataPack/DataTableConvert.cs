@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using System.Linq;
-using System.Text;
 
 namespace DataDll.DataPack
 {
@@ -28,14 +27,13 @@ namespace DataDll.DataPack
         /// <returns></returns>
         public static bool DataTableConvertJson<T>(DataTable dt, out List<T> json, out string outMsg, out List<string> josnListString, DataTable dtgx = null)
         {
-            bool reVal = false;
             outMsg = "";
             json = new List<T>();
             josnListString = new List<string>();
             try
             {
                 string Jsons = "";
-                switch (typeof(T).Name.ToString())
+                switch (typeof(T).Name)
                 {
                     // Vouchers: merge auxiliary rows into the main table, then either chunk to a
                     // file or serialise in one go.
@@ -81,7 +79,6 @@ namespace DataDll.DataPack
                         if (dt.Rows.Count > 10000)
                         {
                             int size = 500;
-                            StringBuilder sbtxtv = new StringBuilder();
                             int gongnum = dt.Rows.Count / size + ((dt.Rows.Count % size) > 0 ? 1 : 0);
                             // When the row count is an exact multiple of 500 the final chunk is a
                             // full 500, not 0.
@@ -139,7 +136,7 @@ namespace DataDll.DataPack
                     case "AssistantBalance":
                         // Auxiliary codes are merged only for AssistantBalance; TitleBalance rows
                         // carry no assistant fields.
-                        if (typeof(T).Name.ToString() == "AssistantBalance" && dtgx != null)
+                        if (typeof(T).Name == "AssistantBalance" && dtgx != null)
                         {
                             #region 更新辅助核算
                             if (!dt.Columns.Contains("assistantType"))
@@ -178,20 +175,20 @@ namespace DataDll.DataPack
                             balance.unit = dr["unit"].ToString();
                             balance.fcurCode = dr["fcurCode"].ToString();
                             //以下需要转换数字
-                            balance.debitOpeningBalance.Add(mounth, ConvertToInt(dr, coname, "debitOpeningBalance"));
-                            balance.creditOpeningBalance.Add(mounth, ConvertToInt(dr, coname, "creditOpeningBalance"));
-                            balance.quantityDebitOpeningBalance.Add(mounth, ConvertToInt(dr, coname, "quantityDebitOpeningBalance"));
-                            balance.quantityCreditOpeningBalance.Add(mounth, ConvertToInt(dr, coname, "quantityCreditOpeningBalance"));
+                            balance.debitOpeningBalance.Add(mounth, ValueOrZero(dr, coname, "debitOpeningBalance"));
+                            balance.creditOpeningBalance.Add(mounth, ValueOrZero(dr, coname, "creditOpeningBalance"));
+                            balance.quantityDebitOpeningBalance.Add(mounth, ValueOrZero(dr, coname, "quantityDebitOpeningBalance"));
+                            balance.quantityCreditOpeningBalance.Add(mounth, ValueOrZero(dr, coname, "quantityCreditOpeningBalance"));
                             //合计
-                            balance.debitYearTotalAmount.Add(mounth, ConvertToInt(dr, coname, "debitYearTotalAmount"));
-                            balance.creditYearTotalAmount.Add(mounth, ConvertToInt(dr, coname, "creditYearTotalAmount"));
-                            balance.quantityDebitYearTotalAmount.Add(mounth, ConvertToInt(dr, coname, "quantityDebitYearTotalAmount"));
-                            balance.quantityCreditYearTotalAmount.Add(mounth, ConvertToInt(dr, coname, "quantityCreditYearTotalAmount"));
-                            balance.fcurDebitOpeningBalance.Add(mounth, ConvertToInt(dr, coname, "fcurDebitOpeningBalance"));
-                            balance.fcurCreditOpeningBalance.Add(mounth, ConvertToInt(dr, coname, "fcurCreditOpeningBalance"));
-                            balance.fcurDebitYearTotalAmount.Add(mounth, ConvertToInt(dr, coname, "fcurDebitYearTotalAmount"));
-                            balance.fcurCreditYearTotalAmount.Add(mounth, ConvertToInt(dr, coname, "fcurCreditYearTotalAmount"));
-                            if (typeof(T).Name.ToString() == "TitleBalance")
+                            balance.debitYearTotalAmount.Add(mounth, ValueOrZero(dr, coname, "debitYearTotalAmount"));
+                            balance.creditYearTotalAmount.Add(mounth, ValueOrZero(dr, coname, "creditYearTotalAmount"));
+                            balance.quantityDebitYearTotalAmount.Add(mounth, ValueOrZero(dr, coname, "quantityDebitYearTotalAmount"));
+                            balance.quantityCreditYearTotalAmount.Add(mounth, ValueOrZero(dr, coname, "quantityCreditYearTotalAmount"));
+                            balance.fcurDebitOpeningBalance.Add(mounth, ValueOrZero(dr, coname, "fcurDebitOpeningBalance"));
+                            balance.fcurCreditOpeningBalance.Add(mounth, ValueOrZero(dr, coname, "fcurCreditOpeningBalance"));
+                            balance.fcurDebitYearTotalAmount.Add(mounth, ValueOrZero(dr, coname, "fcurDebitYearTotalAmount"));
+                            balance.fcurCreditYearTotalAmount.Add(mounth, ValueOrZero(dr, coname, "fcurCreditYearTotalAmount"));
+                            if (typeof(T).Name == "TitleBalance")
                             {
                                 TitleBalance balancetitle = balance;
                                 balancestitle.Add(balancetitle);
@@ -210,7 +207,7 @@ namespace DataDll.DataPack
                         }
 
                         #endregion
-                        if (typeof(T).Name.ToString() == "TitleBalance")
+                        if (typeof(T).Name == "TitleBalance")
                             Jsons = Newtonsoft.Json.JsonConvert.SerializeObject(balancestitle);
                         else
                             Jsons = Newtonsoft.Json.JsonConvert.SerializeObject(balances);
@@ -227,18 +224,18 @@ namespace DataDll.DataPack
             catch (Exception ex)
             {
                 outMsg = typeof(T).ToString() + "转换失败";
-                return reVal;
+                return false;
             }
         }
-        private static string ConvertToInt(string s)
+        private static string ValueOrZero(string s)
         {
             return string.IsNullOrEmpty(s) ? "0" : s;
         }
         /// <summary>
-        /// Yields "0" for a missing column, DBNull or an empty value. Despite the name, the result
-        /// is text and is not parsed.
+        /// Yields "0" for a missing column, DBNull or an empty value; the value stays text and is
+        /// not parsed.
         /// </summary>
-        private static string ConvertToInt(DataRow dr, List<string> colList, string colName)
+        private static string ValueOrZero(DataRow dr, List<string> colList, string colName)
         {
             string s = "";
             if (colList.Contains(colName))

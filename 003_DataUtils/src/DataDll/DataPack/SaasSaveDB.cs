@@ -148,7 +148,7 @@ namespace DataDll.DataPack
                     if (dtcols.AsEnumerable().Where(x => x.Field<string>("name") == item).Count() == 0)
                     {
                         //不存在则创建
-                         sqliteHelper.ExecuteNonQuery(CommandType.Text, $"ALTER TABLE {tableName} ADD COLUMN {QuoteIdentifier(item)} VARCHAR(500)", out outMsg);
+                         sqliteHelper.ExecuteNonQuery(CommandType.Text, $"ALTER TABLE {tableName} ADD COLUMN {QuoteIdentifier(item)} VARCHAR({saveSize})", out outMsg);
                     }
                 }
                 //存在则清除
