@@ -13,8 +13,7 @@ namespace ExportAccountZENTAVEL2
             if (CookiesIn != null)
                 HttpWebResponseExtension.setCookies(request, CookiesIn);
             HttpWebRequestExtension.WriteRequestStreamString(request, postDataStr, "UTF-8", false);
-            HttpWebResponse result = (HttpWebResponse)HttpWebRequestExtension.GetResponseSwitch(request);
-            return result;
+            return HttpWebRequestExtension.GetResponseSwitch(request);
         }
         public static HttpWebResponse Get(string Url, Dictionary<string, string> listRequestHeader, CookieCollection CookiesIn = null)
         {
@@ -23,8 +22,7 @@ namespace ExportAccountZENTAVEL2
             request = HttpWebResponseExtension.set_header(request, listRequestHeader);
             if (CookiesIn != null)
                 HttpWebResponseExtension.setCookies(request, CookiesIn);
-            HttpWebResponse result = (HttpWebResponse)HttpWebRequestExtension.GetResponseSwitch(request);
-            return result;
+            return HttpWebRequestExtension.GetResponseSwitch(request);
         }
     }
 }

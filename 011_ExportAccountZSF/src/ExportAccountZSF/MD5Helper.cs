@@ -17,7 +17,7 @@ namespace ExportAccountZSF
         {
             using (FileStream stream = File.OpenRead(fileName))
             {
-                return MD5Extension.ComputeHashHex(md5, (Stream)stream);
+                return MD5Extension.ComputeHashHex(md5, stream);
             }
         }
     }
