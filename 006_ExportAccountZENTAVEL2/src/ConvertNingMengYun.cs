@@ -171,7 +171,6 @@ namespace ExportAccountZENTAVEL2
             {
                 JObject jb = JObject.Parse(text);
                 JToken d = jb["d"];
-                JsonReader reader = d.CreateReader();
                 foreach (JToken token in d.Children())
                 {
                     // Only children whose first value is an array are treated as title groups.
@@ -272,7 +271,6 @@ namespace ExportAccountZENTAVEL2
             {
                 JObject jb = JObject.Parse(text);
                 JToken d = jb["data"];
-                JsonReader reader = d.CreateReader();
                 foreach (JToken token in d.Children())
                 {
                     if (token.First.Type != JTokenType.Array) continue;
@@ -510,11 +508,11 @@ namespace ExportAccountZENTAVEL2
             {
                 // Rows marked 2 carry auxiliary balances and are handled by ToAssistantBalance, so
                 // this loop skips them and they leave alevel unchanged.
-                int?assLen = Convert.ToInt32(itemB["AssistingAccounting"]+"");
-                if (assLen == 2)
+                int assistingAccounting = Convert.ToInt32(itemB["AssistingAccounting"]+"");
+                if (assistingAccounting == 2)
                     continue;
                 asuclevel = Convert.ToInt32(itemB["AsubLevel"]+"");
-                if (assLen ==0 && asuclevel > alevel)
+                if (assistingAccounting ==0 && asuclevel > alevel)
                 {
                     // When a plain row (AssistingAccounting 0) arrives one level deeper than the
                     // row before it, the previous row was a parent with children, so its entry is
@@ -581,11 +579,11 @@ namespace ExportAccountZENTAVEL2
                     // This is the same leaf-only filter as ToTitleBalance. Rows marked 2 belong to
                     // ToAssistantBalancePro, and a plain row one level deeper than the previous
                     // one drops that previous entry.
-                    int? assLen = Convert.ToInt32(itemB["assistingAccounting"] + "");
-                    if (assLen == 2)
+                    int assistingAccounting = Convert.ToInt32(itemB["assistingAccounting"] + "");
+                    if (assistingAccounting == 2)
                         continue;
                     asuclevel = Convert.ToInt32(itemB["asubLevel"] + "");
-                    if (assLen == 0 && asuclevel > alevel)
+                    if (assistingAccounting == 0 && asuclevel > alevel)
                     {
                         list.RemoveAt(list.Count - 1);
                     }
@@ -674,7 +672,7 @@ namespace ExportAccountZENTAVEL2
                 string[] all_zhsxcodes = asubCode_.Split(new string[] { "_" }, StringSplitOptions.None);
 
                 List<string> code_tmps = new List<string>(all_zhsxcodes);
-                var taskcode = code_tmps[0];
+                var accountCode = code_tmps[0];
                 // With no underscore the single segment is kept, so assistantCode then equals the
                 // account code rather than being empty.
                 if (code_tmps.Count > 1)
@@ -685,13 +683,13 @@ namespace ExportAccountZENTAVEL2
                 // The first name segment is mapped through GetAAType only as a fallback. When the
                 // account code matches a title in TitleList, that title's assistantType replaces
                 // it.
-                string assTask = GetAAType(all_zhsxnames[0]);
+                string assType = GetAAType(all_zhsxnames[0]);
 
 
 
                 var _title = TitleList.Where(o => o.code == all_zhsxcodes[0]).FirstOrDefault();
                 if (_title != null)
-                    assTask = _title.assistantType;
+                    assType = _title.assistantType;
 
                 string assCode = string.Join(",", code_tmps);
 
@@ -706,7 +704,7 @@ namespace ExportAccountZENTAVEL2
                     debitAmount = new Dictionary<string, string>() { { month, "0" } },
 
                     // 辅助类别
-                    assistantType = assTask,
+                    assistantType = assType,
                     assistantCode = assCode,
                     fcurDebitAmount = new Dictionary<string, string>() { { month, "0" } },
                     quantityCreditEndBalance = new Dictionary<string, string>() { { month, "0" } },
@@ -725,7 +723,7 @@ namespace ExportAccountZENTAVEL2
                     quantityDebitYearTotalAmount = new Dictionary<string, string>() { { month, ConvertData.ConvertToString(itemB["DebitQut"]) } },
                     creditOpeningBalance = new Dictionary<string, string>() { { month, direction == "2" ? ConvertData.ConvertToString(itemB["Initial"]) : "0" } },
                     creditYearTotalAmount = new Dictionary<string, string>() { { month, ConvertData.ConvertToString(itemB["Credit"]) } },
-                    titleCode = taskcode,
+                    titleCode = accountCode,
                     quantityCreditYearTotalAmount = new Dictionary<string, string>() { { month, ConvertData.ConvertToString(itemB["CreditQut"]) } },
                     fcurDebitYearTotalAmount = new Dictionary<string, string>() { { month, ConvertData.ConvertToString(itemB["DebitFC"]) } },
                     year = year,
@@ -756,20 +754,20 @@ namespace ExportAccountZENTAVEL2
                     string[] all_zhsxcodes = asubCode_.Split(new string[] { "_" }, StringSplitOptions.None);
 
                     List<string> code_tmps = new List<string>(all_zhsxcodes);
-                    var taskcode = code_tmps[0];
+                    var accountCode = code_tmps[0];
                     if (code_tmps.Count > 1)
                         code_tmps.RemoveAt(0);
                     string assCode = string.Join(",", code_tmps);
 
                     string asubName_ = itemB["asubName"] + "";
                     string[] all_zhsxnames = asubName_.Split(new string[] { "_" }, StringSplitOptions.None);
-                    string assTask = GetAAType(all_zhsxnames[0]);
+                    string assType = GetAAType(all_zhsxnames[0]);
 
 
 
                     var _title = TitleList.Where(o => o.code == all_zhsxcodes[0]).FirstOrDefault();
                     if (_title != null)
-                        assTask = _title.assistantType;
+                        assType = _title.assistantType;
 
                     var direction = ConvertData.ConvertToString(itemB["direction"]);
                     var fcurCode = ConvertData.ConvertToString(itemB["fcid"]);
@@ -782,7 +780,7 @@ namespace ExportAccountZENTAVEL2
                         debitAmount = new Dictionary<string, string>() { { month, "0" } },
 
                         // 辅助类别
-                        assistantType = assTask,
+                        assistantType = assType,
                         assistantCode = assCode,
                         fcurDebitAmount = new Dictionary<string, string>() { { month, "0" } },
                         quantityCreditEndBalance = new Dictionary<string, string>() { { month, "0" } },
@@ -801,7 +799,7 @@ namespace ExportAccountZENTAVEL2
                         quantityDebitYearTotalAmount = new Dictionary<string, string>() { { month, ConvertData.ConvertToString(itemB["debitQut"]) } },
                         creditOpeningBalance = new Dictionary<string, string>() { { month, direction == "2" ? ConvertData.ConvertToString(itemB["initial"]) : "0" } },
                         creditYearTotalAmount = new Dictionary<string, string>() { { month, ConvertData.ConvertToString(itemB["credit"]) } },
-                        titleCode = taskcode,
+                        titleCode = accountCode,
                         quantityCreditYearTotalAmount = new Dictionary<string, string>() { { month, ConvertData.ConvertToString(itemB["creditQut"]) } },
                         fcurDebitYearTotalAmount = new Dictionary<string, string>() { { month, ConvertData.ConvertToString(itemB["debitFC"]) } },
                         year = year,
