@@ -240,12 +240,12 @@ namespace ExportAccountSaaS.AccountJDJDY
             {
                 // Looks up the account loaded by GetCompanyAccountList. If that method has not
                 // run, or the id is not found, the exception is caught and false is returned.
-                JToken thsifacctJar = accountCompanyJar.FirstOrDefault(x => x["acctId"].ToString() == accountId);
+                JToken acct = accountCompanyJar.FirstOrDefault(x => x["acctId"].ToString() == accountId);
                 result = JDJDY_Http.right_do(accountId, out errMsg);
                 if (!result) return false;
 
                 // 组装切入请求
-                string url = thsifacctJar["url"].ToString();
+                string url = acct["url"].ToString();
 
                 string[] url1 = url.Split('&');
                 for (int i = 0; i < url1.Length; i++)
@@ -257,11 +257,11 @@ namespace ExportAccountSaaS.AccountJDJDY
                 }
                 url = string.Join("&", url1);
                 // buId is appended so the switch request targets this account's business unit.
-                url = url + "&buId=" + thsifacctJar["buId"].ToString();
+                url = url + "&buId=" + acct["buId"].ToString();
                 result = JDJDY_Http.Get302("https://vip1-hz.jdy.com" + url, out errMsg);
                 if (!result) return false;
 
-                result = JDJDY_Http.default_jsp(thsifacctJar["dbid"].ToString(), out errMsg);
+                result = JDJDY_Http.default_jsp(acct["dbid"].ToString(), out errMsg);
 
                 if (!result) return false;
 
@@ -372,8 +372,8 @@ namespace ExportAccountSaaS.AccountJDJDY
                 if (result)
                 {
                     JObject json = JObject.Parse(errMsg);
-                    JArray jsonArr2 = JArray.Parse(json["items"].ToString());
-                    jsonArr = new JArray(jsonArr.Union(jsonArr2));
+                    JArray customTypes = JArray.Parse(json["items"].ToString());
+                    jsonArr = new JArray(jsonArr.Union(customTypes));
                     // assType is only replaced when the custom-category request succeeds.
                     // Otherwise GetAssistant and GetDocs keep whatever was there before.
                     assType = jsonArr;
@@ -419,70 +419,70 @@ namespace ExportAccountSaaS.AccountJDJDY
                         if (result)
                         {
                             JObject json = JObject.Parse(errMsg);
-                            JArray jsonArr1 = JArray.Parse(json["items"].ToString());
-                            foreach (JToken jt in jsonArr1)
+                            JArray pageItems = JArray.Parse(json["items"].ToString());
+                            foreach (JToken jt in pageItems)
                             {
-                                JObject jo1 = JObject.FromObject(jt);
-                                JArray jsonArr2 = JArray.Parse(jo1["cur"].ToString());
+                                JObject titleItem = JObject.FromObject(jt);
+                                JArray curArr = JArray.Parse(titleItem["cur"].ToString());
                                 // The currency list array is flattened to a comma-separated string
                                 // for storage.
-                                jo1["cur"] = (string.Join(",", jsonArr2.Select(x => x).ToList()));
+                                titleItem["cur"] = (string.Join(",", curArr.Select(x => x).ToList()));
                                 // An account is marked as leaf (Y) when no row in the same page
                                 // names it as parent. Only the current page is checked.
-                                if (jsonArr1.Count(x => x["parentId"].ToString() == jo1["id"].ToString()) == 0)
+                                if (pageItems.Count(x => x["parentId"].ToString() == titleItem["id"].ToString()) == 0)
                                 {
-                                    jo1["isLast"] = "Y";
+                                    titleItem["isLast"] = "Y";
                                 }
-                                else jo1["isLast"] = "N";
+                                else titleItem["isLast"] = "N";
 
-                                if (jo1["parentId"].ToString() != "0")
+                                if (titleItem["parentId"].ToString() != "0")
                                 {
                                     // parentId is rewritten from the parent's internal id to its
                                     // account number, searched in the same page. Top-level
                                     // accounts keep "0".
-                                    jo1["parentId"] = jsonArr1.FirstOrDefault(x => x["id"].ToString() == jo1["parentId"].ToString())["number"];
+                                    titleItem["parentId"] = pageItems.FirstOrDefault(x => x["id"].ToString() == titleItem["parentId"].ToString())["number"];
                                 }
                                 // 辅助类型
                                 List<string> AssistantType = new List<string>();
                                 // The order of appended codes is customer, supplier, employee,
                                 // project, department, inventory, then up to two custom class ids.
                                 // A "0" class id means none.
-                                if (jo1["custom"].ToString().ToUpper() == "TRUE")
+                                if (titleItem["custom"].ToString().ToUpper() == "TRUE")
                                 {
                                     AssistantType.Add("1");
                                 }
-                                if (jo1["supplier"].ToString().ToUpper() == "TRUE")
+                                if (titleItem["supplier"].ToString().ToUpper() == "TRUE")
                                 {
                                     AssistantType.Add("5");
                                 }
-                                if (jo1["emp"].ToString().ToUpper() == "TRUE")
+                                if (titleItem["emp"].ToString().ToUpper() == "TRUE")
                                 {
                                     AssistantType.Add("2");
                                 }
-                                if (jo1["project"].ToString().ToUpper() == "TRUE")
+                                if (titleItem["project"].ToString().ToUpper() == "TRUE")
                                 {
                                     AssistantType.Add("3");
                                 }
-                                if (jo1["dept"].ToString().ToUpper() == "TRUE")
+                                if (titleItem["dept"].ToString().ToUpper() == "TRUE")
                                 {
                                     AssistantType.Add("6");
                                 }
-                                if (jo1["inventory"].ToString().ToUpper() == "TRUE")
+                                if (titleItem["inventory"].ToString().ToUpper() == "TRUE")
                                 {
                                     AssistantType.Add("4");
                                 }
-                                if (jo1["itemClassId"].ToString() != "0")
+                                if (titleItem["itemClassId"].ToString() != "0")
                                 {
-                                    AssistantType.Add(jo1["itemClassId"].ToString());
+                                    AssistantType.Add(titleItem["itemClassId"].ToString());
                                 }
-                                if (jo1["itemClassId1"].ToString() != "0")
+                                if (titleItem["itemClassId1"].ToString() != "0")
                                 {
-                                    AssistantType.Add(jo1["itemClassId1"].ToString());
+                                    AssistantType.Add(titleItem["itemClassId1"].ToString());
                                 }
-                                jo1.Add("assistantType", string.Join(",", AssistantType));
-                                jsonArr.Add(jo1);
+                                titleItem.Add("assistantType", string.Join(",", AssistantType));
+                                jsonArr.Add(titleItem);
                             }
-                            current += jsonArr1.Count;
+                            current += pageItems.Count;
                             mark = current < Convert.ToInt32(json["totalsize"]);
                         }
                         // A failed page fails the whole call, so no partial set is stored.
@@ -532,17 +532,17 @@ namespace ExportAccountSaaS.AccountJDJDY
                         if (result)
                         {
                             JObject json = JObject.Parse(errMsg);
-                            JArray jsonArr1 = JArray.Parse(json["items"].ToString());
-                            foreach (JToken jt in jsonArr1)
+                            JArray pageItems = JArray.Parse(json["items"].ToString());
+                            foreach (JToken jt in pageItems)
                             {
-                                JObject jo1 = JObject.FromObject(jt);
-                                jo1.Add("assistantType", item["id"].ToString());
+                                JObject assistantItem = JObject.FromObject(jt);
+                                assistantItem.Add("assistantType", item["id"].ToString());
 
                                 // spec and unit are added empty when absent, so every row carries
                                 // the same columns.
-                                if (jo1["spec"] == null) jo1.Add("spec", "");
-                                if (jo1["unit"] == null) jo1.Add("unit", "");
-                                jsonArr.Add(jo1);
+                                if (assistantItem["spec"] == null) assistantItem.Add("spec", "");
+                                if (assistantItem["unit"] == null) assistantItem.Add("unit", "");
+                                jsonArr.Add(assistantItem);
                             }
                             mark = Convert.ToInt32(json["page"]) < Convert.ToInt32(json["total"]);
                         }
@@ -587,79 +587,79 @@ namespace ExportAccountSaaS.AccountJDJDY
                 JArray jarr = new JArray();
                 foreach (var item in TitleTypedic)
                 {
-                    foreach (var item1 in curJar)
+                    foreach (var currency in curJar)
                     {
-                        result = JDJDY_Http.balance_query(item.Key, item1["number"].ToString(), out errMsg);
+                        result = JDJDY_Http.balance_query(item.Key, currency["number"].ToString(), out errMsg);
                         if (result)
                         {
-                            JObject json1 = JObject.Parse(errMsg);
-                            JArray json1Arr = JArray.Parse(json1["items"].ToString());
-                            foreach (var item2 in json1Arr)
+                            JObject balanceJson = JObject.Parse(errMsg);
+                            JArray balanceRows = JArray.Parse(balanceJson["items"].ToString());
+                            foreach (var row in balanceRows)
                             {
-                                JObject joitem2 = JObject.FromObject(item2);
+                                JObject balanceItem = JObject.FromObject(row);
                                 // The currency is not in the balance row itself, so it is taken
                                 // from the loop variable.
-                                joitem2.Add("fcurCode", item1["number"].ToString());     // 插入币别
+                                balanceItem.Add("fcurCode", currency["number"].ToString());     // 插入币别
                                 List<string> AssistantCode = new List<string>();
                                 List<string> AssistantType = new List<string>();
-                                if (joitem2["customNumber"] != null && !string.IsNullOrEmpty(joitem2["customNumber"].ToString()))
+                                if (balanceItem["customNumber"] != null && !string.IsNullOrEmpty(balanceItem["customNumber"].ToString()))
                                 {
                                     AssistantType.Add("1");
-                                    AssistantCode.Add(joitem2["customNumber"].ToString());
+                                    AssistantCode.Add(balanceItem["customNumber"].ToString());
                                 }
-                                if (joitem2["supplierNumber"] != null && !string.IsNullOrEmpty(joitem2["supplierNumber"].ToString()))
+                                if (balanceItem["supplierNumber"] != null && !string.IsNullOrEmpty(balanceItem["supplierNumber"].ToString()))
                                 {
                                     AssistantType.Add("5");
-                                    AssistantCode.Add(joitem2["supplierNumber"].ToString());
+                                    AssistantCode.Add(balanceItem["supplierNumber"].ToString());
                                 }
-                                if (joitem2["empNumber"] != null && !string.IsNullOrEmpty(joitem2["empNumber"].ToString()))
+                                if (balanceItem["empNumber"] != null && !string.IsNullOrEmpty(balanceItem["empNumber"].ToString()))
                                 {
                                     AssistantType.Add("2");
-                                    AssistantCode.Add(joitem2["empNumber"].ToString());
+                                    AssistantCode.Add(balanceItem["empNumber"].ToString());
                                 }
-                                if (joitem2["projectNumber"] != null && !string.IsNullOrEmpty(joitem2["projectNumber"].ToString()))
+                                if (balanceItem["projectNumber"] != null && !string.IsNullOrEmpty(balanceItem["projectNumber"].ToString()))
                                 {
                                     AssistantType.Add("3");
-                                    AssistantCode.Add(joitem2["projectNumber"].ToString());
+                                    AssistantCode.Add(balanceItem["projectNumber"].ToString());
                                 }
-                                if (joitem2["deptNumber"] != null && !string.IsNullOrEmpty(joitem2["deptNumber"].ToString()))
+                                if (balanceItem["deptNumber"] != null && !string.IsNullOrEmpty(balanceItem["deptNumber"].ToString()))
                                 {
                                     AssistantType.Add("6");
-                                    AssistantCode.Add(joitem2["deptNumber"].ToString());
+                                    AssistantCode.Add(balanceItem["deptNumber"].ToString());
                                 }
-                                if (joitem2["inventoryNumber"] != null && !string.IsNullOrEmpty(joitem2["inventoryNumber"].ToString()))
+                                if (balanceItem["inventoryNumber"] != null && !string.IsNullOrEmpty(balanceItem["inventoryNumber"].ToString()))
                                 {
                                     AssistantType.Add("4");
-                                    AssistantCode.Add(joitem2["inventoryNumber"].ToString());
+                                    AssistantCode.Add(balanceItem["inventoryNumber"].ToString());
                                 }
 
                                 // Custom items take their type from itemClassId or itemClassId1,
                                 // in the same position as their code. This keeps assistantType and
                                 // assistantCode aligned index by index.
-                                if (joitem2["itemNumber"] != null && !string.IsNullOrEmpty(joitem2["itemNumber"].ToString()))
+                                if (balanceItem["itemNumber"] != null && !string.IsNullOrEmpty(balanceItem["itemNumber"].ToString()))
                                 {
-                                    AssistantType.Add(joitem2["itemClassId"].ToString());
-                                    AssistantCode.Add(joitem2["itemNumber"].ToString());
+                                    AssistantType.Add(balanceItem["itemClassId"].ToString());
+                                    AssistantCode.Add(balanceItem["itemNumber"].ToString());
                                 }
-                                if (joitem2["itemNumber1"] != null && !string.IsNullOrEmpty(joitem2["itemNumber1"].ToString()))
+                                if (balanceItem["itemNumber1"] != null && !string.IsNullOrEmpty(balanceItem["itemNumber1"].ToString()))
                                 {
-                                    AssistantType.Add(joitem2["itemClassId1"].ToString());
-                                    AssistantCode.Add(joitem2["itemNumber1"].ToString());
+                                    AssistantType.Add(balanceItem["itemClassId1"].ToString());
+                                    AssistantCode.Add(balanceItem["itemNumber1"].ToString());
                                 }
 
-                                joitem2.Add("assistantType", string.Join(",", AssistantType));
-                                joitem2.Add("assistantCode", string.Join(",", AssistantCode));
+                                balanceItem.Add("assistantType", string.Join(",", AssistantType));
+                                balanceItem.Add("assistantCode", string.Join(",", AssistantCode));
                                 string isAssistant = "N";
                                 // An underscore in number marks an auxiliary-detail row, and only
                                 // the part before the first underscore is kept. For example,
                                 // "1122_01" becomes "1122" with isAssistant Y.
-                                if (joitem2["number"].ToString().Contains("_"))
+                                if (balanceItem["number"].ToString().Contains("_"))
                                 {
                                     isAssistant = "Y";
                                 }
-                                joitem2.Add("isAssistant", isAssistant);
-                                joitem2["number"] = joitem2["number"].ToString().Split('_')[0];
-                                jarr.Add(joitem2);
+                                balanceItem.Add("isAssistant", isAssistant);
+                                balanceItem["number"] = balanceItem["number"].ToString().Split('_')[0];
+                                jarr.Add(balanceItem);
                             }
                         }
                         else
@@ -740,19 +740,19 @@ namespace ExportAccountSaaS.AccountJDJDY
                     if (errMsg.Contains("暂无查询结果"))
                     {
                         // 无凭证
-                        JArray jarrr = new JArray();
-                        result = jdb.JArrayToDBTable("GetDocs", jarrr, ref errMsg, null);
+                        JArray emptyJar = new JArray();
+                        result = jdb.JArrayToDBTable("GetDocs", emptyJar, ref errMsg, null);
                         return true;
                     }
                     return false;
                 }
 
-                JObject json1 = JObject.Parse(errMsg);
-                JArray jarray = JArray.Parse(json1["rows"].ToString());
-                JArray jarray1 = JArray.Parse(jarray[0]["cell"].ToString());
+                JObject listJson = JObject.Parse(errMsg);
+                JArray listRows = JArray.Parse(listJson["rows"].ToString());
+                JArray firstRowCells = JArray.Parse(listRows[0]["cell"].ToString());
                 // Column 13 of the first row is taken as the maker name and then applied to every
                 // exported line.
-                string makename = jarray1[13].ToString(); // 获取制单人
+                string makename = firstRowCells[13].ToString(); // 获取制单人
 
                 result = JDJDY_Http.gl_voucher_exportImpotMod(cpd, npd, out errMsg);
                 if (!result) return false;
@@ -763,10 +763,10 @@ namespace ExportAccountSaaS.AccountJDJDY
                 result = ExcelOpt.ExcelReadBase64("xls", errMsg, out table, 0, 0);
                 if (result)
                 {
-                    JArray jarrr1 = new JArray();
+                    JArray docsJar = new JArray();
                     string jstr = Newtonsoft.Json.JsonConvert.SerializeObject(table);
-                    JArray jarray2 = JArray.Parse(jstr);
-                    foreach (var js in jarray2)
+                    JArray excelRows = JArray.Parse(jstr);
+                    foreach (var js in excelRows)
                     {
                         JObject j = JObject.FromObject(js);
                         List<string> AssistantType = new List<string>();
@@ -829,9 +829,9 @@ namespace ExportAccountSaaS.AccountJDJDY
                         j["单价"] = j["单价"].ToString().Replace(",", "");
                         j["原币金额"] = j["原币金额"].ToString().Replace(",", "");
                         j["汇率"] = j["汇率"].ToString().Replace(",", "");
-                        jarrr1.Add(j);
+                        docsJar.Add(j);
                     }
-                    result = jdb.JArrayToDBTable("GetDocs", jarrr1, ref errMsg, null);
+                    result = jdb.JArrayToDBTable("GetDocs", docsJar, ref errMsg, null);
                 }
 
             }
