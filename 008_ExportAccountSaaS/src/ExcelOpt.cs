@@ -17,7 +17,6 @@ namespace ExportAccountSaaS
         //suffix :xlsx ,xls
         public static Boolean ExcelReadBase64(string suffix, string base64String, out DataTable dt, int startLine = 0, int judgeCell = 0)//startLine 从0开始
         {
-            bool s = false;
             dt = null;
             string dumpsPath = "";
             NPOI.OpenXml4Net.OPC.OPCPackage pkg = null;
@@ -89,7 +88,7 @@ namespace ExportAccountSaaS
             }
             catch (Exception)
             {
-                return s;
+                return false;
             }
             finally
             {
@@ -109,26 +108,25 @@ namespace ExportAccountSaaS
         /// </summary>
         public static Boolean ExcelReadBase64_(string suffix, string base64String, out DataTable dt, int startLine = 0, int judgeCell = 0)//startLine 从0开始
         {
-            bool s = false;
             dt = null;
            
             try
             {
                 dt = new DataTable();
-                IWorkbook pkg = null;
+                IWorkbook wk = null;
                 byte[] bytes = Convert.FromBase64String(base64String);
                 using (MemoryStream stream = new MemoryStream(bytes))
                 {
                     if (suffix == "xlsx")
                     {
-                        pkg = new XSSFWorkbook(stream);
+                        wk = new XSSFWorkbook(stream);
                     }
                     else if (suffix == "xls")
                     {
-                        pkg = new HSSFWorkbook(stream);
+                        wk = new HSSFWorkbook(stream);
                     }
-                    var sheet = pkg.GetSheetAt(0); // 获取第一个sheet  
-                    IFormulaEvaluator evaluator = pkg.GetCreationHelper().CreateFormulaEvaluator();
+                    var sheet = wk.GetSheetAt(0); // 获取第一个sheet  
+                    IFormulaEvaluator evaluator = wk.GetCreationHelper().CreateFormulaEvaluator();
                     var headerRow = sheet.GetRow(startLine);
                     for (int j = 0; j < headerRow.LastCellNum; j++)
                     {
@@ -157,7 +155,7 @@ namespace ExportAccountSaaS
             }
             catch (Exception)
             {
-                return s;
+                return false;
             }
         }
        

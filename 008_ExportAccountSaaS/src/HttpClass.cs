@@ -13,52 +13,51 @@ namespace ExportAccountSaaS
         /// </summary>
         public static Boolean Http(String url, String postDataStr, Dictionary<String, String> header, ref CookieCollection cookie, out String outMsg, String Method = "POST", bool IsFileStream = false, bool allowautoredirect = true)
         {
-            Boolean success = false;
             outMsg = "";
             try
             {
-                HttpWebResponse Tmpresponse;
+                HttpWebResponse response;
                 switch (Method)
                 {
                     case "POST":
                         // HttpHelper decides how the body and the cookie collection are sent.
-                        Tmpresponse = ComonBase.HttpHelper.Post(url, postDataStr, header, cookie, allowautoredirect);
+                        response = ComonBase.HttpHelper.Post(url, postDataStr, header, cookie, allowautoredirect);
                         break;
                     case "GET":
-                        Tmpresponse = ComonBase.HttpHelper.Get(url, header, cookie, allowautoredirect);
+                        response = ComonBase.HttpHelper.Get(url, header, cookie, allowautoredirect);
                         break;
                     default:
                         // Any method other than POST or GET leaves the response null, so the next
                         // line throws and the error text ends up in outMsg.
-                        Tmpresponse = null;
+                        response = null;
                         break;
                 }
-                cookie = Tmpresponse.Cookies;
+                cookie = response.Cookies;
                 if (IsFileStream)
                 {
-                    byte[] postData = Tmpresponse.GetResponseBytes();
-                    outMsg = Convert.ToBase64String(postData);
+                    byte[] body = response.GetResponseBytes();
+                    outMsg = Convert.ToBase64String(body);
                 }
                 else
                 {
-                    if (Tmpresponse.Headers["Content-Type"] != null)
-                        if (Tmpresponse.Headers["Content-Type"].Contains("utf8"))
+                    if (response.Headers["Content-Type"] != null)
+                        if (response.Headers["Content-Type"].Contains("utf8"))
                         {
                             // The charset label is normalized before the body is decoded from it.
-                            Tmpresponse.Headers["Content-Type"] = Tmpresponse.Headers["Content-Type"].Replace("utf8", "utf-8");//服务端返回的编码是utf8，而C#的UTF8Encoding对utf8和utf-8对待是不一样的，所以需要这样转下
+                            response.Headers["Content-Type"] = response.Headers["Content-Type"].Replace("utf8", "utf-8");//服务端返回的编码是utf8，而C#的UTF8Encoding对utf8和utf-8对待是不一样的，所以需要这样转下
                         }
-                    outMsg = Tmpresponse.GetResponseString();
+                    outMsg = response.GetResponseString();
                     if (!allowautoredirect)
                     {
                         // With redirects turned off, the Location header replaces the body, so the
                         // caller receives the redirect target.
-                        if (Tmpresponse.Headers["Location"] != null)
+                        if (response.Headers["Location"] != null)
                         {
-                            outMsg = Tmpresponse.Headers["Location"];
+                            outMsg = response.Headers["Location"];
                         }
                     }
                 }
-                if (Tmpresponse.StatusCode == HttpStatusCode.OK || Tmpresponse.StatusCode == HttpStatusCode.Found)
+                if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Found)
                 {
                     return true;
                 }
@@ -67,7 +66,7 @@ namespace ExportAccountSaaS
             {
                 outMsg = ex.Message;
             }
-            return success;
+            return false;
         }
     }
 }

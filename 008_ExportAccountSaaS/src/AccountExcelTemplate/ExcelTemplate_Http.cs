@@ -624,13 +624,13 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                     // Every voucher row whose code also appears in the balance table must agree
                     // with that balance row on name, category, direction, quantity unit and the
                     // derived auxiliary type list.
-                    var temp = rows.Join(jzrows, km => km.value.Field<string>("*科目编码"), pz => pz.value.Field<string>("*科目编码"), (km, pz) => new { km, pz })
+                    var mismatches = rows.Join(jzrows, km => km.value.Field<string>("*科目编码"), pz => pz.value.Field<string>("*科目编码"), (km, pz) => new { km, pz })
                         .Where(c => c.km.value.Field<string>(jzItem) != c.pz.value.Field<string>(jzItem))
                         .Select(c => string.Format("{0}科目余额表第{1}行与凭证表第{2}行{3}不一致", c.km.value.Field<string>("*科目编码")
                         , (c.km.index + indexNum), (c.pz.index + indexNum), jzItem.Replace("*", "")));
-                    if (temp != null && temp.Count() > 0)
+                    if (mismatches != null && mismatches.Count() > 0)
                     {
-                        errMsg = temp.FirstOrDefault().ToString();
+                        errMsg = mismatches.FirstOrDefault().ToString();
                         return false;
                     }
                 }
@@ -973,25 +973,25 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                         }
                     }
 
-                    DateTime temp = DateTime.Now;
-                    if (!DateTime.TryParseExact(row["*记账日期"] + "", "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out temp) &&
-                         !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy-M-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out temp) &&
-                          !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy-M-d", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out temp) &&
-                           !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy/MM/dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out temp) &&
-                            !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy/M/dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out temp) &&
-                             !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy/M/d", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out temp))
+                    DateTime journalDate = DateTime.Now;
+                    if (!DateTime.TryParseExact(row["*记账日期"] + "", "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out journalDate) &&
+                         !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy-M-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out journalDate) &&
+                          !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy-M-d", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out journalDate) &&
+                           !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy/MM/dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out journalDate) &&
+                            !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy/M/dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out journalDate) &&
+                             !DateTime.TryParseExact(row["*记账日期"] + "", "yyyy/M/d", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out journalDate))
                     {
                         errMsg = bg_osHeaderText + "第" + index + "行" + "记账日期不合法";
                         return false;
                     }
 
                     //记账日期
-                    if (DateTime.ParseExact(jzny, "yyyyMM", CultureInfo.InvariantCulture) > temp)
+                    if (DateTime.ParseExact(jzny, "yyyyMM", CultureInfo.InvariantCulture) > journalDate)
                     {
                         errMsg = bg_osHeaderText + "第" + index + "行" + "记账日期处于建账年月之前";
                         return false;
                     }
-                    row["*记账日期"] = temp.ToString("yyyy-MM-dd");
+                    row["*记账日期"] = journalDate.ToString("yyyy-MM-dd");
 
                     //凭证类型
                     if ((row["凭证类型"] + "").Length > 2)
@@ -1025,10 +1025,10 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                     {
                         if (!string.IsNullOrEmpty(row[colItem] + ""))
                         {
-                            string temp1 = row[colItem] + "";
-                            if (!JYJESL(colItem, ref temp1))
+                            string temp = row[colItem] + "";
+                            if (!JYJESL(colItem, ref temp))
                             {
-                                errMsg = bg_osHeaderText + "第" + index + "行" + colItem.Replace("*", "") + temp1;
+                                errMsg = bg_osHeaderText + "第" + index + "行" + colItem.Replace("*", "") + temp;
                                 return false;
                             }
                         }
@@ -1110,14 +1110,14 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                 // second then flags a voucher number and type reused on different dates within the
                 // same month. Example: 记-1 on two different days in one month is an error; 记-1 on
                 // one day across several lines is not.
-                var temGroup = rows.GroupBy(x => new
+                var voucherPerDay = rows.GroupBy(x => new
                 {
                     jzrq = x.value.Field<string>("*记账日期"),
                     pzh = x.value.Field<string>("*凭证号").TrimStart(new char[] { '0' }),
                     pzlx = x.value.Field<string>("凭证类型")
                 }).Select(group => group.FirstOrDefault());
 
-                var group1 = temGroup.GroupBy(x => new
+                var voucherNumberPerMonth = voucherPerDay.GroupBy(x => new
                 {
                     nd = DateTime.ParseExact(x.value.Field<string>("*记账日期"), "yyyy-MM-dd", CultureInfo.InvariantCulture).Year,
                     yf = DateTime.ParseExact(x.value.Field<string>("*记账日期"), "yyyy-MM-dd", CultureInfo.InvariantCulture).Month,
@@ -1125,7 +1125,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                     pzlx = x.value.Field<string>("凭证类型"),
                 });
 
-                foreach (var gitem in group1)
+                foreach (var gitem in voucherNumberPerMonth)
                 {
                     if (gitem.Count() > 1)
                     {
@@ -1136,7 +1136,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
 
                 //同一个凭证号中具有相同会计年度同一会计期
 
-                var group2 = rows.GroupBy(x => new
+                var lineNumberPerMonth = rows.GroupBy(x => new
                 {
                     nd = DateTime.ParseExact(x.value.Field<string>("*记账日期"), "yyyy-MM-dd", CultureInfo.InvariantCulture).Year,
                     yf = DateTime.ParseExact(x.value.Field<string>("*记账日期"), "yyyy-MM-dd", CultureInfo.InvariantCulture).Month,
@@ -1147,7 +1147,7 @@ namespace ExportAccountSaaS.AccountExcelTemplate
 
                 // Within one month, voucher and type, an explicit line number may appear only
                 // once. Rows with an empty line number are skipped here.
-                foreach (var gitem in group2)
+                foreach (var gitem in lineNumberPerMonth)
                 {
                     if (!string.IsNullOrEmpty(gitem.Key.flxh) && gitem.Count() > 1)
                     {
@@ -1157,53 +1157,53 @@ namespace ExportAccountSaaS.AccountExcelTemplate
                 }
 
                 //制单人
-                var group3 = rows.GroupBy(x => new
+                var vouchers = rows.GroupBy(x => new
                 {
                     jzrq = x.value.Field<string>("*记账日期"),
                     pzh = x.value.Field<string>("*凭证号"),
                     pzlx = x.value.Field<string>("凭证类型"),
                 });
 
-                var group4 = group3.Where(x => x.All(y => string.IsNullOrEmpty(y.value.Field<string>("制单人")))).FirstOrDefault();
-                if (group4 != null)
+                var voucherWithoutMaker = vouchers.Where(x => x.All(y => string.IsNullOrEmpty(y.value.Field<string>("制单人")))).FirstOrDefault();
+                if (voucherWithoutMaker != null)
                 {
-                    errMsg = string.Format("凭证表第{0}行制单人不能为空", (group4).FirstOrDefault().index + index);
+                    errMsg = string.Format("凭证表第{0}行制单人不能为空", (voucherWithoutMaker).FirstOrDefault().index + index);
                     return false;
                 }
 
                 //每个凭证借贷平衡
-                var group5 = group3.Where(x => x.Sum(y => string.IsNullOrEmpty(y.value.Field<string>("*借方金额")) ? Decimal.Zero : decimal.Parse(y.value.Field<string>("*借方金额"))) != x.Sum(y => (string.IsNullOrEmpty(y.value.Field<string>("*贷方金额")) ? Decimal.Zero : decimal.Parse(y.value.Field<string>("*贷方金额"))))).FirstOrDefault();
-                if (group5 != null)
+                var unbalancedVoucher = vouchers.Where(x => x.Sum(y => string.IsNullOrEmpty(y.value.Field<string>("*借方金额")) ? Decimal.Zero : decimal.Parse(y.value.Field<string>("*借方金额"))) != x.Sum(y => (string.IsNullOrEmpty(y.value.Field<string>("*贷方金额")) ? Decimal.Zero : decimal.Parse(y.value.Field<string>("*贷方金额"))))).FirstOrDefault();
+                if (unbalancedVoucher != null)
                 {
-                    errMsg = string.Format("凭证表中【{0}】【{1}】借贷不平衡", group5.FirstOrDefault().value.Field<string>("*记账日期"), group5.FirstOrDefault().value.Field<string>("*凭证号"));
+                    errMsg = string.Format("凭证表中【{0}】【{1}】借贷不平衡", unbalancedVoucher.FirstOrDefault().value.Field<string>("*记账日期"), unbalancedVoucher.FirstOrDefault().value.Field<string>("*凭证号"));
                     return false;
                 }
 
                 // Renumbers each voucher's lines from 1. Lines with a given number come first,
                 // then lines without one in their original order. The order is by number, so "2"
                 // sorts before "10". Line numbers are rewritten in place.
-                foreach (var item in group3)
+                foreach (var voucher in vouchers)
                 {
-                    var temp6 = item.GroupBy(x => !string.IsNullOrEmpty(x.value.Field<string>("分录序号")));
+                    var lineGroups = voucher.GroupBy(x => !string.IsNullOrEmpty(x.value.Field<string>("分录序号")));
                     int num = 1;
 
-                    var temp7 = temp6.FirstOrDefault(x => x.Key);
+                    var numberedLines = lineGroups.FirstOrDefault(x => x.Key);
                     #region 借贷排序
-                    if (temp7 != null)
+                    if (numberedLines != null)
                     {
-                        foreach (var temp8 in temp7.OrderBy(x => int.Parse(x.value.Field<string>("分录序号"))))
+                        foreach (var line in numberedLines.OrderBy(x => int.Parse(x.value.Field<string>("分录序号"))))
                         {
-                            temp8.value["分录序号"] = num;
+                            line.value["分录序号"] = num;
                             num++;
                         };
                     }
 
-                    var temp9 = temp6.FirstOrDefault(x => !x.Key);
-                    if (temp9 != null)
+                    var unnumberedLines = lineGroups.FirstOrDefault(x => !x.Key);
+                    if (unnumberedLines != null)
                     {
-                        foreach (var temp10 in temp9.OrderBy(x => string.IsNullOrEmpty(x.value.Field<string>("分录序号"))))
+                        foreach (var line in unnumberedLines.OrderBy(x => string.IsNullOrEmpty(x.value.Field<string>("分录序号"))))
                         {
-                            temp10.value["分录序号"] = num;
+                            line.value["分录序号"] = num;
                             num++;
                         };
                     }
