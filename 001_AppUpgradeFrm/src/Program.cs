@@ -28,14 +28,14 @@ namespace AppUpgradeFrm
             //args需要主程序定义
             if (args.Length < 4)
             {
-                SingleLineTip.ShwoMessage("提示", "非法启动程序，系统将退出！", 1);
+                SingleLineTip.ShowMessage("提示", "非法启动程序，系统将退出！", 1);
                 return;
             }
             else
             {
                 if (args[1] != param1 || args[2] != param2)
                 {
-                    SingleLineTip.ShwoMessage("提示", "非法启动程序，系统将退出！", 1);
+                    SingleLineTip.ShowMessage("提示", "非法启动程序，系统将退出！", 1);
                     return;
                 }
                 else
@@ -65,12 +65,10 @@ namespace AppUpgradeFrm
 
             //获取相应的升级信息
             string version = "";
-            var getVersionIniInfo = GetVersionIniInfo(out version);
-            if (!getVersionIniInfo)
+            if (!GetVersionIniInfo(out version))
                 return;
 
-            var getUpgradeAddressIniInfo = GetUpgradeAddressIniInfo();
-            if (!getUpgradeAddressIniInfo)
+            if (!GetUpgradeAddressIniInfo())
                 return;
             //是否需要升级
             var isUpgrade = whetherUpgrade(version, out verinfoResp outMsg);
@@ -159,7 +157,7 @@ namespace AppUpgradeFrm
                 else
                 {
                     LogHelper.WriteLine("Program_whetherUpgrade:" + outMsg.msg);
-                    SingleLineTip.ShwoMessage("提示", outMsg.msg, 1);
+                    SingleLineTip.ShowMessage("提示", outMsg.msg, 1);
                     return false;
                 }
 
@@ -198,20 +196,20 @@ namespace AppUpgradeFrm
             try
             {
 
-                IniFileOpt inIFileOpr = new IniFileOpt();
+                IniFileOpt iniFileOpt = new IniFileOpt();
                 string path = PublicVar.MainExePath +  "\\UpgradeAddress.INI";
                 if (!File.Exists(path))
                 {
                     LogHelper.WriteLine("Program_GetUpgradeAddressIniInfo函数：没有找到UpgradeAddress配置文件");
-                    SingleLineTip.ShwoMessage("提示", "没有找到UpgradeAddress配置文件！", 1);
+                    SingleLineTip.ShowMessage("提示", "没有找到UpgradeAddress配置文件！", 1);
                     return false;
                 }
 
 
-                inIFileOpr.GetIniConfig(path, "downLoad", "downLoadPath", out PublicVar.MIROVEL365Pro_urlPath);
-                inIFileOpr.GetIniConfig(path, "downLoad", "downLoadPath2", out PublicVar.MIROVEL365Pro_urlPath2);
-                inIFileOpr.GetIniConfig(path, "Upgrade", "urlPath", out PublicVar.Upgrade_urlPath);
-                inIFileOpr.GetIniConfig(path, "UpgradeTool", "urlPath", out PublicVar.UpgradeTool_urlPath);
+                iniFileOpt.GetIniConfig(path, "downLoad", "downLoadPath", out PublicVar.MIROVEL365Pro_urlPath);
+                iniFileOpt.GetIniConfig(path, "downLoad", "downLoadPath2", out PublicVar.MIROVEL365Pro_urlPath2);
+                iniFileOpt.GetIniConfig(path, "Upgrade", "urlPath", out PublicVar.Upgrade_urlPath);
+                iniFileOpt.GetIniConfig(path, "UpgradeTool", "urlPath", out PublicVar.UpgradeTool_urlPath);
 
 
                 if (string.IsNullOrEmpty(PublicVar.Upgrade_urlPath) || string.IsNullOrEmpty(PublicVar.UpgradeTool_urlPath) ||

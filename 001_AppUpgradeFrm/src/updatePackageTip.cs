@@ -95,7 +95,7 @@ namespace AppUpgradeFrm
                 catch (Exception ex)
                 {
                     LogHelper.WriteLine("updatePackageTip_升级" + d.verctrl + "失败：" + ex.ToString());
-                    SingleLineTip.ShwoMessage("提示", "升级到" + d.verctrl + "失败：" + ex.Message, 1);
+                    SingleLineTip.ShowMessage("提示", "升级到" + d.verctrl + "失败：" + ex.Message, 1);
                     break;
                 }
             }
