@@ -167,9 +167,9 @@ namespace ExportAccountYQDZ
             // Nested-tree variant: amounts sit under an "openingBalance" sub-object, and children
             // are walked recursively. The docs note that input order must be kept.
             clear_neicun();
-            // Unlike r(), this indexer throws when "fcurCode" is missing.
+            // Unlike ValueOf(), this indexer throws when "fcurCode" is missing.
             string fcurCode = j["fcurCode"].ToString();
-            string unit = r(j, "unit");
+            string unit = ValueOf(j, "unit");
             // Nodes with a currency or a unit are left to the fcur or quantity readers, so they
             // are skipped here. Their children are skipped as well, because the return happens
             // before the recursion.
@@ -181,18 +181,18 @@ namespace ExportAccountYQDZ
 
             TitleBalance s = new TitleBalance();
             s.year = year;
-            s.titleCode = r(j, "code");
-            s.unit = r(j, "unit");
+            s.titleCode = ValueOf(j, "code");
+            s.unit = ValueOf(j, "unit");
             // Each value is keyed by the requested month. Empty values are skipped, so a missing
             // key leaves the dictionary without that month.
-            if (d && r(openingBalance, "openingBalance") != "")
-                s.debitOpeningBalance.Add(month, r(openingBalance, "openingBalance"));
-            if (!d && r(openingBalance, "openingBalance") != "")
-                s.creditOpeningBalance.Add(month, r(openingBalance, "openingBalance"));
-            if (r(openingBalance, "debitTotal") != "")
-                s.debitYearTotalAmount.Add(month, r(openingBalance, "debitTotal"));
-            if (r(openingBalance, "creditTotal") != "")
-                s.creditYearTotalAmount.Add(month, r(openingBalance, "creditTotal"));
+            if (d && ValueOf(openingBalance, "openingBalance") != "")
+                s.debitOpeningBalance.Add(month, ValueOf(openingBalance, "openingBalance"));
+            if (!d && ValueOf(openingBalance, "openingBalance") != "")
+                s.creditOpeningBalance.Add(month, ValueOf(openingBalance, "openingBalance"));
+            if (ValueOf(openingBalance, "debitTotal") != "")
+                s.debitYearTotalAmount.Add(month, ValueOf(openingBalance, "debitTotal"));
+            if (ValueOf(openingBalance, "creditTotal") != "")
+                s.creditYearTotalAmount.Add(month, ValueOf(openingBalance, "creditTotal"));
             s.fcurCode = "";
             tbMain.Add(s);
 
@@ -216,26 +216,26 @@ namespace ExportAccountYQDZ
             // "accountTitleCode" rather than "code".
             clear_neicun();
             TitleBalance s = new TitleBalance();
-            bool d = r(j, "direction") == "1" ? true : false;
-            s.titleCode = r(j, "accountTitleCode");
-            s.unit = r(j, "unit");
-            if (d && r(j, "openingBalance") != "")
-                s.debitOpeningBalance.Add(month, r(j, "openingBalance"));
-            if (!d && r(j, "openingBalance") != "")
-                s.creditOpeningBalance.Add(month, r(j, "openingBalance"));
-            if (r(j, "debitTotal") != "")
-                s.debitYearTotalAmount.Add(month, r(j, "debitTotal"));
-            if (r(j, "creditTotal") != "")
-                s.creditYearTotalAmount.Add(month, r(j, "creditTotal"));
+            bool d = ValueOf(j, "direction") == "1" ? true : false;
+            s.titleCode = ValueOf(j, "accountTitleCode");
+            s.unit = ValueOf(j, "unit");
+            if (d && ValueOf(j, "openingBalance") != "")
+                s.debitOpeningBalance.Add(month, ValueOf(j, "openingBalance"));
+            if (!d && ValueOf(j, "openingBalance") != "")
+                s.creditOpeningBalance.Add(month, ValueOf(j, "openingBalance"));
+            if (ValueOf(j, "debitTotal") != "")
+                s.debitYearTotalAmount.Add(month, ValueOf(j, "debitTotal"));
+            if (ValueOf(j, "creditTotal") != "")
+                s.creditYearTotalAmount.Add(month, ValueOf(j, "creditTotal"));
 
-            if (d && r(j, "openingBalanceQuantity") != "")
-                s.quantityDebitOpeningBalance.Add(month, r(j, "openingBalanceQuantity"));
-            if (!d && r(j, "openingBalanceQuantity") != "")
-                s.quantityCreditOpeningBalance.Add(month, r(j, "openingBalanceQuantity"));
-            if (r(j, "debitTotalQuantity") != "")
-                s.quantityDebitYearTotalAmount.Add(month, r(j, "debitTotalQuantity"));
-            if (r(j, "creditTotalQuantity") != "")
-                s.quantityCreditYearTotalAmount.Add(month, r(j, "creditTotalQuantity"));
+            if (d && ValueOf(j, "openingBalanceQuantity") != "")
+                s.quantityDebitOpeningBalance.Add(month, ValueOf(j, "openingBalanceQuantity"));
+            if (!d && ValueOf(j, "openingBalanceQuantity") != "")
+                s.quantityCreditOpeningBalance.Add(month, ValueOf(j, "openingBalanceQuantity"));
+            if (ValueOf(j, "debitTotalQuantity") != "")
+                s.quantityDebitYearTotalAmount.Add(month, ValueOf(j, "debitTotalQuantity"));
+            if (ValueOf(j, "creditTotalQuantity") != "")
+                s.quantityCreditYearTotalAmount.Add(month, ValueOf(j, "creditTotalQuantity"));
 
             s.year = year;
 
@@ -245,14 +245,14 @@ namespace ExportAccountYQDZ
             s.fcurCode = t != null ? t.fcurCode : "";
             // Foreign-currency fields are copied only when the row has them. For a plain
             // "quantity" request they are usually empty and skipped.
-            if (r(j, "debitTotalFcur") != "")
-                s.fcurDebitYearTotalAmount.Add(month, r(j, "debitTotalFcur"));
-            if (r(j, "creditTotalFcur") != "")
-                s.fcurCreditYearTotalAmount.Add(month, r(j, "creditTotalFcur"));
-            if (d && r(j, "openingBalanceFcur") != "")
-                s.fcurDebitOpeningBalance.Add(month, r(j, "openingBalanceFcur"));
-            if (!d && r(j, "openingBalanceFcur") != "")
-                s.fcurCreditOpeningBalance.Add(month, r(j, "openingBalanceFcur"));
+            if (ValueOf(j, "debitTotalFcur") != "")
+                s.fcurDebitYearTotalAmount.Add(month, ValueOf(j, "debitTotalFcur"));
+            if (ValueOf(j, "creditTotalFcur") != "")
+                s.fcurCreditYearTotalAmount.Add(month, ValueOf(j, "creditTotalFcur"));
+            if (d && ValueOf(j, "openingBalanceFcur") != "")
+                s.fcurDebitOpeningBalance.Add(month, ValueOf(j, "openingBalanceFcur"));
+            if (!d && ValueOf(j, "openingBalanceFcur") != "")
+                s.fcurCreditOpeningBalance.Add(month, ValueOf(j, "openingBalanceFcur"));
             tbMain.Add(s);
         }
 
@@ -265,31 +265,31 @@ namespace ExportAccountYQDZ
         {
             clear_neicun();
             TitleBalance s = new TitleBalance();
-            bool d = r(j, "direction") == "1" ? true : false;
-            s.titleCode = r(j, "accountTitleCode");
+            bool d = ValueOf(j, "direction") == "1" ? true : false;
+            s.titleCode = ValueOf(j, "accountTitleCode");
             // Foreign-currency rows carry no unit.
             s.unit = "";
-            if (d && r(j, "openingBalance") != "")
-                s.debitOpeningBalance.Add(month, r(j, "openingBalance"));
-            if (!d && r(j, "openingBalance") != "")
-                s.creditOpeningBalance.Add(month, r(j, "openingBalance"));
-            if (r(j, "debitTotal") != "")
-                s.debitYearTotalAmount.Add(month, r(j, "debitTotal"));
-            if (r(j, "creditTotal") != "")
-                s.creditYearTotalAmount.Add(month, r(j, "creditTotal"));
+            if (d && ValueOf(j, "openingBalance") != "")
+                s.debitOpeningBalance.Add(month, ValueOf(j, "openingBalance"));
+            if (!d && ValueOf(j, "openingBalance") != "")
+                s.creditOpeningBalance.Add(month, ValueOf(j, "openingBalance"));
+            if (ValueOf(j, "debitTotal") != "")
+                s.debitYearTotalAmount.Add(month, ValueOf(j, "debitTotal"));
+            if (ValueOf(j, "creditTotal") != "")
+                s.creditYearTotalAmount.Add(month, ValueOf(j, "creditTotal"));
             s.year = year;
 
             Title t = ExportAccountYQDZ.TitleList.Where(o => o.code == s.titleCode).FirstOrDefault();
             s.fcurCode = t != null ? t.fcurCode : "";
 
-            if (r(j, "debitTotalFcur") != "")
-                s.fcurDebitYearTotalAmount.Add(month, r(j, "debitTotalFcur"));
-            if (r(j, "creditTotalFcur") != "")
-                s.fcurCreditYearTotalAmount.Add(month, r(j, "creditTotalFcur"));
-            if (d && r(j, "openingBalanceFcur") != "")
-                s.fcurDebitOpeningBalance.Add(month, r(j, "openingBalanceFcur"));
-            if (!d && r(j, "openingBalanceFcur") != "")
-                s.fcurCreditOpeningBalance.Add(month, r(j, "openingBalanceFcur"));
+            if (ValueOf(j, "debitTotalFcur") != "")
+                s.fcurDebitYearTotalAmount.Add(month, ValueOf(j, "debitTotalFcur"));
+            if (ValueOf(j, "creditTotalFcur") != "")
+                s.fcurCreditYearTotalAmount.Add(month, ValueOf(j, "creditTotalFcur"));
+            if (d && ValueOf(j, "openingBalanceFcur") != "")
+                s.fcurDebitOpeningBalance.Add(month, ValueOf(j, "openingBalanceFcur"));
+            if (!d && ValueOf(j, "openingBalanceFcur") != "")
+                s.fcurCreditOpeningBalance.Add(month, ValueOf(j, "openingBalanceFcur"));
             tbMain.Add(s);
         }
 
@@ -299,7 +299,7 @@ namespace ExportAccountYQDZ
         /// <param name="j"></param>
         /// <param name="name"></param>
         /// <returns></returns>
-        private static string r(JToken j, string name)
+        private static string ValueOf(JToken j, string name)
         {
             // Returns "" for a null token, a token whose text is empty, or a missing key, so
             // callers can test with != "". Otherwise it returns the value's ToString(). A JSON
@@ -367,7 +367,7 @@ namespace ExportAccountYQDZ
         {
             foreach (var item in arr)
             {
-                if (r(item, "assistantCode") != "")
+                if (ValueOf(item, "assistantCode") != "")
                 {
                     AssistantBalance ab = new AssistantBalance();
 
@@ -380,25 +380,25 @@ namespace ExportAccountYQDZ
                     ab.assistantType = ConvertData.ConvertToString(item, "assistantType");
                     ab.assistantCode = ConvertData.ConvertToString(item, "assistantCode");
                     ab.unit = ConvertData.ConvertToString(item, "unit");
-                    if (d && r(item, "openingBalance") != "")
+                    if (d && ValueOf(item, "openingBalance") != "")
                         ab.debitOpeningBalance.Add(month, ConvertData.ConvertToString(item, "openingBalance"));
-                    if (r(item, "debitTotal") != "")
+                    if (ValueOf(item, "debitTotal") != "")
                         ab.debitYearTotalAmount.Add(month, ConvertData.ConvertToString(item, "debitTotal"));
 
-                    if (d && r(item, "openingBalanceQuantity") != "")
+                    if (d && ValueOf(item, "openingBalanceQuantity") != "")
                         ab.quantityDebitOpeningBalance.Add(month, ConvertData.ConvertToString(item, "openingBalanceQuantity"));
-                    if (r(item, "debitTotalQuantity") != "")
+                    if (ValueOf(item, "debitTotalQuantity") != "")
                         ab.quantityDebitYearTotalAmount.Add(month, ConvertData.ConvertToString(item, "debitTotalQuantity"));
 
-                    if (!d && r(item, "openingBalance") != "")
+                    if (!d && ValueOf(item, "openingBalance") != "")
                         ab.creditOpeningBalance.Add(month, ConvertData.ConvertToString(item, "openingBalance"));
-                    if (r(item, "creditTotal") != "")
+                    if (ValueOf(item, "creditTotal") != "")
                         ab.creditYearTotalAmount.Add(month, ConvertData.ConvertToString(item, "creditTotal"));
 
-                    if (r(item, "creditTotalQuantity") != "")
+                    if (ValueOf(item, "creditTotalQuantity") != "")
                         ab.quantityCreditYearTotalAmount.Add(month, ConvertData.ConvertToString(item, "creditTotalQuantity"));
 
-                    if (!d && r(item, "openingBalanceQuantity") != "")
+                    if (!d && ValueOf(item, "openingBalanceQuantity") != "")
                         ab.quantityCreditOpeningBalance.Add(month, ConvertData.ConvertToString(item, "openingBalanceQuantity"));
 
                     // The currency is looked up in the chart from GetTitle, with an empty code
@@ -406,14 +406,14 @@ namespace ExportAccountYQDZ
                     Title t = ExportAccountYQDZ.TitleList.Where(o => o.code == ab.titleCode).FirstOrDefault();
                     ab.fcurCode = t != null ? t.fcurCode : "";
 
-                    if (r(item, "debitTotalFcur") != "")
-                        ab.fcurDebitYearTotalAmount.Add(month, r(item, "debitTotalFcur"));
-                    if (r(item, "creditTotalFcur") != "")
-                        ab.fcurCreditYearTotalAmount.Add(month, r(item, "creditTotalFcur"));
-                    if (d && r(item, "openingBalanceFcur") != "")
-                        ab.fcurDebitOpeningBalance.Add(month, r(item, "openingBalanceFcur"));
-                    if (!d && r(item, "openingBalanceFcur") != "")
-                        ab.fcurCreditOpeningBalance.Add(month, r(item, "openingBalanceFcur"));
+                    if (ValueOf(item, "debitTotalFcur") != "")
+                        ab.fcurDebitYearTotalAmount.Add(month, ValueOf(item, "debitTotalFcur"));
+                    if (ValueOf(item, "creditTotalFcur") != "")
+                        ab.fcurCreditYearTotalAmount.Add(month, ValueOf(item, "creditTotalFcur"));
+                    if (d && ValueOf(item, "openingBalanceFcur") != "")
+                        ab.fcurDebitOpeningBalance.Add(month, ValueOf(item, "openingBalanceFcur"));
+                    if (!d && ValueOf(item, "openingBalanceFcur") != "")
+                        ab.fcurCreditOpeningBalance.Add(month, ValueOf(item, "openingBalanceFcur"));
 
                     assistantBalance.Add(ab);
                 }

@@ -59,14 +59,12 @@ namespace ExportAccountYQDZ
         /// <returns></returns>
         public bool Login(out string errMsg, string userName, string password, string captcha = "")
         {
-            bool ifcra = false;
             errMsg = "";
             // The captcha is checked only when one is given. A failed check returns before any
             // password is sent.
             if (!string.IsNullOrWhiteSpace(captcha))
             {
-                ifcra = ExportAccountYQDZHttp.checkVerCode2(captcha, out errMsg);
-                if (!ifcra) return false;
+                if (!ExportAccountYQDZHttp.checkVerCode2(captcha, out errMsg)) return false;
             }
             return ExportAccountYQDZHttp.doLogin2(userName, password, out errMsg);
         }
