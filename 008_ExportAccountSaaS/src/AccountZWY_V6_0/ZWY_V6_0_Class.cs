@@ -362,17 +362,17 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
                             JArray jar = (JArray)j["items"];
                             foreach (JToken jt in jar)
                             {
-                                JObject jt_new = JObject.FromObject(jt);
-                                jt_new.Add("assistantType", type);
-                                if (jt_new.Property("spec") == null)
+                                JObject assistantItem = JObject.FromObject(jt);
+                                assistantItem.Add("assistantType", type);
+                                if (assistantItem.Property("spec") == null)
                                 {
-                                    jt_new.Add("spec", "");
+                                    assistantItem.Add("spec", "");
                                 }
-                                if (jt_new.Property("unit") == null)
+                                if (assistantItem.Property("unit") == null)
                                 {
-                                    jt_new.Add("unit", "");
+                                    assistantItem.Add("unit", "");
                                 }
-                                jarRes.Add(jt_new);
+                                jarRes.Add(assistantItem);
                             }
                             // Paging stops once this category's pages cover its total.
                             next = page * rows < Convert.ToInt32(j["total"]);
@@ -416,13 +416,13 @@ namespace ExportAccountSaaS.AccountZWY_V6_0
                         result = ZWY_V6_0_Http.balance_query(type, jcurrency["number"].ToString(), out errMsg);
                         if (!result)
                             return false;
-                        JObject jRes1 = JObject.Parse(errMsg);
-                        JArray jar = JArray.Parse(jRes1["items"].ToString());
+                        JObject balanceJson = JObject.Parse(errMsg);
+                        JArray jar = JArray.Parse(balanceJson["items"].ToString());
                         foreach (JToken jt in jar)
                         {
-                            JObject j_Jt = JObject.FromObject(jt);
-                            j_Jt.Add("fcurCode", jcurrency["number"].ToString());
-                            jarRes.Add(j_Jt);
+                            JObject balanceItem = JObject.FromObject(jt);
+                            balanceItem.Add("fcurCode", jcurrency["number"].ToString());
+                            jarRes.Add(balanceItem);
                         }
                     }
                 }
