@@ -63,10 +63,10 @@ namespace DataDll.DataPack
                                     types = row["assistantType"].ToString();
                                     codes = row["assistantCode"].ToString();
                                 }
-                                var rows = dt.AsEnumerable().FirstOrDefault(x => x.Field<string>("cGUID") == group.Key);
-                                if (rows == null) continue;
-                                rows["assistantType"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantType")).ToArray());
-                                rows["assistantCode"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantCode")).ToArray());
+                                var target = dt.AsEnumerable().FirstOrDefault(x => x.Field<string>("cGUID") == group.Key);
+                                if (target == null) continue;
+                                target["assistantType"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantType")).ToArray());
+                                target["assistantCode"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantCode")).ToArray());
                             }
                             // cGUID is removed only after every group is merged, because the
                             // lookup above depends on it; it is kept out of the JSON sent on.
@@ -121,10 +121,9 @@ namespace DataDll.DataPack
                             var groups = dtgx.AsEnumerable().GroupBy(x => x.Field<string>("titleCode"));
                             foreach (var group in groups)
                             {
-                                var rows = dt.AsEnumerable().FirstOrDefault(x => x.Field<string>("code") == group.Key);
-                                if (rows == null) continue;
-                                string types = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantType")).ToArray());
-                                rows["assistantType"] = types;
+                                var target = dt.AsEnumerable().FirstOrDefault(x => x.Field<string>("code") == group.Key);
+                                if (target == null) continue;
+                                target["assistantType"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantType")).ToArray());
                             }
                         }
                         #endregion
@@ -150,10 +149,10 @@ namespace DataDll.DataPack
                             var groups = dtgx.AsEnumerable().GroupBy(x => x.Field<string>("cGUID"));
                             foreach (var group in groups)
                             {
-                                var rows = dt.AsEnumerable().FirstOrDefault(x => x.Field<string>("cGUID") == group.Key);
-                                if (rows == null) continue;
-                                rows["assistantType"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantType")).ToArray());
-                                rows["assistantCode"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantCode")).ToArray());
+                                var target = dt.AsEnumerable().FirstOrDefault(x => x.Field<string>("cGUID") == group.Key);
+                                if (target == null) continue;
+                                target["assistantType"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantType")).ToArray());
+                                target["assistantCode"] = string.Join(",", group.AsEnumerable().Select(row => row.Field<string>("assistantCode")).ToArray());
                             }
                             dt.Columns.Remove("cGUID");
                             #endregion
@@ -190,8 +189,7 @@ namespace DataDll.DataPack
                             balance.fcurCreditYearTotalAmount.Add(mounth, ValueOrZero(dr, coname, "fcurCreditYearTotalAmount"));
                             if (typeof(T).Name == "TitleBalance")
                             {
-                                TitleBalance balancetitle = balance;
-                                balancestitle.Add(balancetitle);
+                                balancestitle.Add(balance);
                             }
                             else
                             {
